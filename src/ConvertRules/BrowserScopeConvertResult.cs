@@ -1,0 +1,11 @@
+using UiPathCnv.Business.UiPath.Models;
+
+namespace UiPathCnv.Business.ConvertRules
+{
+    //UiPath.Web.Activities.BrowserScopeCore
+    //ブラウザースコープ変換
+    record BrowserScopeConvertResult : SequenceConvertResult
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UiPathCnv.Business.UiPath.Models;
+
+namespace UiPathCnv.Business.ConvertRules
+{
+    //UiPath.Excel.Activities.ExcelProcessScopeX
+    //Excel アプリケーション スコープが変換される
+    record ExcelApplicationScopeConvertResult : SequenceConvertResult
+    {
+
+    }
+}
