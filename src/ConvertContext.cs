@@ -1,8 +1,7 @@
 using Helpers;
-using Sherpa.Helpers.XmlHelpers;
 using SherpaCore;
 using SherpaCore.Models;
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -227,7 +226,7 @@ public class ConvertContext
 
     internal ConvertContext(in BlocksPalette blocksPalette, in ConvertSettings settings, in Action<string> addMessageToLog, 
         in ICancellationCheck cancellation, in IProgessCallback progessCallback, 
-        in IConvertStatistics statistics, in string uiPathProjectFolder,    in ExpressionLangEm lang = ExpressionLangEm.VB
+        in IConvertStatistics statistics, in string uiPathProjectFolder,    in ExpressionLangEm lang = ExpressionLangEm.VisualBasic
         )
     {
         BlocksPalette = blocksPalette;
@@ -238,7 +237,7 @@ public class ConvertContext
         Statistics = statistics;
         UiPathProjectFolder = uiPathProjectFolder;
         Lang = lang;
-        // With the default VB this gives "VBValue" and "VBReference".
+        // With the default VisualBasic this gives "VisualBasicValue" and "VisualBasicReference".
         LangValue = $"{lang}Value";
         LangReference = $"{lang}Reference";
     }

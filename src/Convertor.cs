@@ -9,11 +9,8 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using UiPathCnv.Business.Exceptions;
 using UiPathCnv.Business.ConvertRules;
 using UiPathCnv.Business.Sherpa;
-using UiPathCnv.Business.UiPath.Enums;
-using UiPathCnv.Business.UiPath.Extensions;
 using UiPathCnv.Business.UiPath.Models;
 
 namespace UiPathCnv.Business
@@ -56,7 +53,7 @@ namespace UiPathCnv.Business
             var activity = syntaxTree.Children.Single(x => x.IsBlock);
             var converted = RuleBase.FindRule(activity).Convert(activity, context, new OptionalContext());
             cancellation.Check();
-            var rootNode = Root.CreateFrom(in converted, in context, MainProcessName, in _linker, in _arranger, sherpaFolderInfo: null);
+            var rootNode = Root.CreateFrom(in converted, in context, MainProcessName, in _linker, in _arranger, sherpaFolder: null, isMain: true);
             cancellation.Check();
             var sherpaProjectFolder = Path.Combine(sherpaProjectsFolder, uiPathProject.name);
             FileHelper.EnsureFolderExists(ref sherpaProjectFolder);

@@ -1,4 +1,4 @@
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
 using System.Runtime.CompilerServices;
 using UiPathCnv.Business.ConvertRules;
 using UiPathCnv.Business.Sherpa;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using SherpaCore.Models;
 using UiPathCnv.Business.Sherpa;

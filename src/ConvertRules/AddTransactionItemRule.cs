@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using UiPathCnv.Business.UiPath.Models;
 

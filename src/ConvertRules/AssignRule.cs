@@ -1,11 +1,10 @@
 using SherpaCore;
 using SherpaCore.Models;
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UiPathCnv.Business.UiPath.Models;
-using UiPathCnv.Business.UiPath.Serializer.XamlSerializer;
 
 namespace UiPathCnv.Business.ConvertRules
 {
@@ -54,7 +53,7 @@ namespace UiPathCnv.Business.ConvertRules
             (XBlock xBlock, ConvertContext contex, in OptionalContext options)
         {
             _checkIsRuleMatched(xBlock);
-            var assign = DesignerItem.Create(in contex.BlocksPalette, "Assign");
+            var assign = DesignerItem.Create(contex.BlocksPalette, "Assign");
             setProps(assign, xBlock, contex, options.ParentResult);
             var result = new RuleConvertResult { HeadItem = assign, Parent = options.ParentResult };
             _setDisplayName(result, xBlock);
@@ -74,7 +73,7 @@ namespace UiPathCnv.Business.ConvertRules
             (XBlock xBlock, ConvertContext contex, in OptionalContext options)
         {
             _checkIsRuleMatched(xBlock);
-            var assign = DesignerItem.Create(in contex.BlocksPalette, "Assign");
+            var assign = DesignerItem.Create(contex.BlocksPalette, "Assign");
             var children = xBlock.FindInChildren("MultipleAssign.AssignOperations")
                 .DeepFindInChildren("List").Children.ToList();
             var allAssignBlocks = new List<DesignerItem>();//2個目のAssignを集めたリスト

@@ -43,7 +43,7 @@ internal abstract class BaseDatabaseRule<TRule> : Rule<TRule> where TRule : ICon
         // The attribute form wins; the in-argument is read only when the attribute is absent.
         string? dbconnection = xBlock.GetAttribute("ExistingDbConnection", false);
 
-        dbconnection ??= xBlock.GetInArgumentOrNull(xBlock.ActivityName + ".ExistingDbConnection", contex.LangValue).transformed;
+        dbconnection ??= xBlock.GetInArgumentOrNull(xBlock.ActivityName + ".ExistingDbConnection", contex.LangValue).argumentValue;
 
         if (dbconnection is not null)
         {

@@ -36,7 +36,7 @@ namespace UiPathCnv.Business.ConvertRules
     protected string _getProcessIdOrNull(in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult, in string windowAttrName = null)
     {
       string contextSpecificWindow = null;
-      string windowAttrValue = getAttributeOrInArgumentOrNull(windowAttrName ?? ("UseWindow"), xBlock, contex, parentResult).value;
+      string windowAttrValue = getAttributeOrInArgumentOrNull(windowAttrName ?? ("UseWindow"), xBlock, contex, parentResult).Expression;
       if (windowAttrValue != null)
       {
         DesignerItem openApp = OpenApplicationRule.GetOpenLaunchAppByWindowOrNull(parentResult, windowAttrValue);
@@ -79,13 +79,13 @@ namespace UiPathCnv.Business.ConvertRules
     }
     protected void _setWaitTimeProperty(in DesignerItem item, in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult)
     {
-      string timeout = getAttributeOrInArgumentOrNull("TimeoutMS", xBlock, contex, parentResult).value;
+      string timeout = getAttributeOrInArgumentOrNull("TimeoutMS", xBlock, contex, parentResult).Expression;
       // When TimeoutMS is missing, defaultUipTimeout is used.
       item.Content.Properties["WaitTime"].Value = ((timeout == null) ? defaultUipTimeout : timeout);
     }
     protected void _setCommonProperties(in DesignerItem item, in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult)
     {
-      (string delayBefore, string delayAfter) = (getAttributeOrInArgumentOrNull("DelayBefore", xBlock, contex, parentResult).value, getAttributeOrInArgumentOrNull("DelayMS", xBlock, contex, parentResult).value);
+      (string delayBefore, string delayAfter) = (getAttributeOrInArgumentOrNull("DelayBefore", xBlock, contex, parentResult).Expression, getAttributeOrInArgumentOrNull("DelayMS", xBlock, contex, parentResult).Expression);
       if (delayBefore != null)
       {
         item.Content.Properties["DelayBefore"].Value = delayBefore;

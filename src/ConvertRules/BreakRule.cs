@@ -1,7 +1,7 @@
 using System;
 using UiPathCnv.Business.UiPath.Models;
 using SherpaCore.Models;
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
  
 
 namespace UiPathCnv.Business.ConvertRules

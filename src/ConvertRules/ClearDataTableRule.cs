@@ -17,7 +17,7 @@ internal class ClearDataTableRule : Rule<ClearDataTableRule>
 
         // The attribute form wins; the out argument is read only when the attribute is absent.
         string? tableRef = xBlock.GetAttribute("DataTable", true);
-        tableRef ??= xBlock.GetOutArgument("DataTable", contex.LangReference).transformed;
+        tableRef ??= xBlock.GetOutArgument("DataTable", contex.LangReference).argumentValue;
 
         var tableValue = convertExpression(tableRef, contex, options.ParentResult);
 

@@ -20,7 +20,7 @@ internal class GetFromClipboardRule : Rule<GetFromClipboardRule>
 
         // The output argument is read in reference form because the value is a target variable,
         // not an expression.
-        var resultRef = xBlock.GetOutArgument("GetFromClipboard.Result", contex.LangReference).transformed;
+        var resultRef = xBlock.GetOutArgument("GetFromClipboard.Result", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(resultRef, contex, options.ParentResult);
 

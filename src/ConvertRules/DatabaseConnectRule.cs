@@ -21,7 +21,7 @@ internal class DatabaseConnectRule : BaseDatabaseRule<DatabaseConnectRule>
 
         // The connection is an output, so the attribute or out argument is read in reference form
         // and names the variable that receives the connection.
-        var connectionRef = xBlock.GetAttributeOrOutArgumentOrNull("DatabaseConnection", contex.LangReference).transformed;
+        var connectionRef = xBlock.GetAttributeOrOutArgumentOrNull("DatabaseConnection", contex.LangReference).argumentValue;
         var connectionValue = convertExpression(connectionRef, contex, options.ParentResult);
         item.Content.Properties["Connection"].Value = connectionValue;
 

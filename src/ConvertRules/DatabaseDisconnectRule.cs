@@ -19,7 +19,7 @@ internal class DatabaseDisconnectRule : Rule<DatabaseDisconnectRule>
         // The attribute form wins; the in-argument is read only when the attribute is absent.
         string? connectionRef = xBlock.GetAttribute("DatabaseConnection", true);
 
-        connectionRef ??= xBlock.GetInArgument("DatabaseDisconnect.DatabaseConnection", contex.LangValue).transformed;
+        connectionRef ??= xBlock.GetInArgument("DatabaseDisconnect.DatabaseConnection", contex.LangValue).argumentValue;
 
         var connectionValue = convertExpression(connectionRef, contex, options.ParentResult);
 

@@ -4,7 +4,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
-using UiPathCnv.Business.ConvertRules.Implementation;
 using UiPathCnv.Business.UiPath.Models;
 
 namespace UiPathCnv.Business.ConvertRules
@@ -43,7 +42,7 @@ namespace UiPathCnv.Business.ConvertRules
       (in RuleConvertResult parentResult)
     {
       DesignerItem? openExcel = _trySearchNearestOpenExcel(in parentResult);
-      Should.True(() => openExcel is not null);
+      Should.True(() => openExcel != null);
 
       return openExcel;
     }

@@ -16,7 +16,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "GetExcelCellColor");
+            var element = DesignerItem.Create(contex.BlocksPalette, "GetExcelCellColor");
 
             // The workbook is taken from the nearest enclosing Excel scope in the parent chain, so
             // this rule depends on that scope having been converted first.
@@ -31,12 +31,12 @@ namespace UiPathCnv.Business.ConvertRules {
             var cell = xBlock.GetAttribute("Cell");
             // Surrounding square brackets are stripped before quoting. For example, "[A1]" becomes
             // A1 and is written as "A1".
-            cell = cell.UnwrapSqureBrakets().value;
+            cell = cell.UnwrapSqureBrakets().UnwrapedString;
             element.Content.Properties["Cell"].Value = $"\"{cell}\"";
 
             // The output color variable is converted and assigned to BackColor without quotes,
             // since it is a reference.
-            var backColor = xBlock.GetOutArgument("ExcelGetCellColor.Color", contex.LangReference).value;
+            var backColor = xBlock.GetOutArgument("ExcelGetCellColor.Color", contex.LangReference).argumentValue;
             backColor = convertExpression(backColor, contex, options.ParentResult);
             element.Content.Properties["BackColor"].Value = backColor;
 

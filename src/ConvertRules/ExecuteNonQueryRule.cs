@@ -22,7 +22,7 @@ internal class ExecuteNonQueryRule : BaseDatabaseRule<ExecuteNonQueryRule>
         _setSqlProperty(item, xBlock, contex, options.ParentResult);
 
         // AffectedRecords is the output variable that receives the row count.
-        var resultRef = xBlock.GetOutArgument("ExecuteNonQuery.AffectedRecords", contex.LangReference).transformed;
+        var resultRef = xBlock.GetOutArgument("ExecuteNonQuery.AffectedRecords", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(resultRef, contex, options.ParentResult);
 

@@ -21,7 +21,7 @@ internal class ExecuteQueryRule : BaseDatabaseRule<ExecuteQueryRule>
         _setSqlProperty(item, xBlock, contex, options.ParentResult);
 
         // The output DataTable argument names the variable that receives the query result.
-        var resultRef = xBlock.GetOutArgument("ExecuteQuery.DataTable", contex.LangReference).transformed;
+        var resultRef = xBlock.GetOutArgument("ExecuteQuery.DataTable", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(resultRef, contex, options.ParentResult);
 

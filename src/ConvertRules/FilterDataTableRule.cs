@@ -29,7 +29,7 @@ internal class FilterDataTableRule : Rule<FilterDataTableRule>
         // The selection is returned as a table so the output variable keeps its data table type.
         item.Content.Properties["AsDataTable"].Value = "True";
 
-        var outputRef = xBlock.GetOutArgument("FilterDataTable.OutputDataTable", contex.LangReference).transformed;
+        var outputRef = xBlock.GetOutArgument("FilterDataTable.OutputDataTable", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(outputRef, contex, options.ParentResult);
 

@@ -1,5 +1,4 @@
 using SherpaCore;
-using UiPathCnv.Business.Rule;
 
 namespace UiPathCnv.Business.ConvertRules
 {

@@ -1,7 +1,6 @@
 using SherpaCore;
 using SherpaCore.Models;
 using System;
-using UiPathCnv.Business.Rule;
 
 namespace UiPathCnv.Business.ConvertRules
 {

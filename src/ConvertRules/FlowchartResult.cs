@@ -2,7 +2,6 @@ using SherpaCore;
 using SherpaCore.Models;
 using System;
 using System.Collections.Generic;
-using UiPathCnv.Business.Rule;
 
 namespace UiPathCnv.Business.ConvertRules
 {

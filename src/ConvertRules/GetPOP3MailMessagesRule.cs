@@ -17,7 +17,7 @@ namespace UiPathCnv.Business.ConvertRules {
             // item is created.
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "GetPOP3MailMessages");
+            var element = DesignerItem.Create(contex.BlocksPalette, "GetPOP3MailMessages");
 
             // Literal values are wrapped in double quotes so the target reads them as strings;
             // expressions pass through unchanged.
@@ -61,7 +61,7 @@ namespace UiPathCnv.Business.ConvertRules {
 
             // Result is always assigned, even when no output argument is bound, since
             // convertExpression receives whatever GetOutArgument returns.
-            var messages = xBlock.GetOutArgument("GetPOP3MailMessages.Messages", contex.LangReference).value;
+            var messages = xBlock.GetOutArgument("GetPOP3MailMessages.Messages", contex.LangReference).argumentValue;
             element.Content.Properties["Result"].Value = convertExpression(messages, contex, options.ParentResult);
 
             var result = new RuleConvertResult {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using UiPathCnv.Business.UiPath.Models;
 

@@ -21,7 +21,7 @@ namespace UiPathCnv.Business.ConvertRules
       }
       // Logged even when no name was found, in which case "null" is shown in the message.
       contex.AddMessageToLog($"{xBlock.IdRef}: Property Asset GUID value should be manually changed: use Asset GUID instead of Asset name ({assetName ?? "null"})!");
-      string result = xBlock.GetOutArgument("GetRobotAsset.Value", contex.LangReference).name;
+      string result = xBlock.GetOutArgument("GetRobotAsset.Value", contex.LangReference).argumentValue;
       result = convertExpression(in result, in contex, options.ParentResult);
       val.Content.Properties["Result"].Value = result;
       RuleConvertResult ruleConvertResult = new RuleConvertResult

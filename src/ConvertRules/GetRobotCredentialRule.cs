@@ -22,10 +22,10 @@ namespace UiPathCnv.Business.ConvertRules
       contex.AddMessageToLog($"{xBlock.IdRef}: Property Asset GUID value should be manually changed: use Asset GUID instead of Asset name ({assetName ?? "null"})!");
       // Username and Password may come from an attribute or an out argument; each is run through
       // expression conversion before being stored.
-      string result = xBlock.GetAttributeOrOutArgumentOrNull("Username", contex.LangReference).name;
+      string result = xBlock.GetAttributeOrOutArgumentOrNull("Username", contex.LangReference).argumentValue;
       result = convertExpression(in result, in contex, options.ParentResult);
       val.Content.Properties["Username"].Value = result;
-      string result2 = xBlock.GetAttributeOrOutArgumentOrNull("Password", contex.LangReference).name;
+      string result2 = xBlock.GetAttributeOrOutArgumentOrNull("Password", contex.LangReference).argumentValue;
       result2 = convertExpression(in result2, in contex, options.ParentResult);
       val.Content.Properties["Password"].Value = result2;
       RuleConvertResult ruleConvertResult = new RuleConvertResult

@@ -39,13 +39,13 @@ internal class GetRowItemRule : Rule<GetRowItemRule>
 
         // A column index, when present, overwrites the column name set above, and is copied
         // unquoted as a number or expression.
-        string? colIndex = getAttributeOrInArgumentOrNull("ColumnIndex", xBlock, contex, options.ParentResult).value;
+        string? colIndex = getAttributeOrInArgumentOrNull("ColumnIndex", xBlock, contex, options.ParentResult).Expression;
         if (colIndex is not null)
         {
             item.Content.Properties["Col"].Value = colIndex;
         }
 
-        var outputRef = xBlock.GetOutArgument("GetRowItem.Value", contex.LangReference).transformed;
+        var outputRef = xBlock.GetOutArgument("GetRowItem.Value", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(outputRef, contex, options.ParentResult);
 

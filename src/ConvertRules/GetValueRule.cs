@@ -23,7 +23,7 @@ namespace UiPathCnv.Business.ConvertRules
             }
             // Result is set only when the Value output is bound to a variable. The name gets a "$"
             // prefix, so total becomes $total.
-            if (xBlock.GetOutArgument("Value", contex.LangReference).variableName is string outValue)
+            if (xBlock.GetOutArgument("Value", contex.LangReference).argumentValue is string outValue)
             {
                 designerItem.Content.Properties["Result"].Value = $"${outValue}";
             }

@@ -1,7 +1,6 @@
 using UiPathCnv.Business.UiPath.Models;
 using SherpaCore.Models;
-using SherpaCore.Models.DiagramProperty;
-using UiPathCnv.Business.UiPath.Serializer.XamlSerializer;
+using static SherpaCore.Models.DiagramProperty;
 
 namespace UiPathCnv.Business.ConvertRules
 {

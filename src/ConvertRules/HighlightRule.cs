@@ -59,7 +59,7 @@ namespace UiPathCnv.Business.ConvertRules
             }
 
             // The time is copied unchanged, with no unit conversion.
-            string? time = getAttributeOrInArgumentOrNull("HighlightTime", xBlock, contex, options.ParentResult).value;
+            string? time = getAttributeOrInArgumentOrNull("HighlightTime", xBlock, contex, options.ParentResult).Expression;
             if (time != null)
             {
                 designerItem.Content.Properties["HighlightTime"].Value = time;

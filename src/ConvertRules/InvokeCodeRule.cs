@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using SherpaCore.Models;
 using UiPathCnv.Business.Sherpa;

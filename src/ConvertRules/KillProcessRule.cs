@@ -12,7 +12,7 @@ namespace UiPathCnv.Business.ConvertRules
     {
       _checkIsRuleMatched(in xBlock);
       DesignerItem val = DesignerItem.Create(contex.BlocksPalette, "StopProcess");
-      string value = getAttributeOrInArgumentOrNull("Process", in xBlock, in contex, options.ParentResult).value;
+      string value = getAttributeOrInArgumentOrNull("Process", in xBlock, in contex, options.ParentResult).Expression;
       // A Process object cannot be mapped, so it is only logged; a ProcessName, if present, is
       // still converted below.
       if (value != null)

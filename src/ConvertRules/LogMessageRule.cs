@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
 using Helpers;
-using Sherpa;
 using SherpaCore;
-using UiPathCnv.Business.UiPath.Constants;
+using static UiPathCnv.Business.UiPath.Constants;
 using UiPathCnv.Business.UiPath.Models;
 
 namespace UiPathCnv.Business.ConvertRules

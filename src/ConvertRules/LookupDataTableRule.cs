@@ -43,13 +43,13 @@ internal class LookupDataTableRule : Rule<LookupDataTableRule>
         }
 
         // A column index, when present, overwrites the column name and is copied unquoted.
-        string? colIndexRef = getAttributeOrInArgumentOrNull("LookupColumnIndex", xBlock, contex, options.ParentResult).value;
+        string? colIndexRef = getAttributeOrInArgumentOrNull("LookupColumnIndex", xBlock, contex, options.ParentResult).Expression;
         if (colIndexRef is not null)
         {
             item.Content.Properties["Col"].Value = colIndexRef;
         }
 
-        var outputRef = xBlock.GetOutArgument("LookupDataTable.RowIndex", contex.LangReference).transformed;
+        var outputRef = xBlock.GetOutArgument("LookupDataTable.RowIndex", contex.LangReference).argumentValue;
 
         var resultValue = convertExpression(outputRef, contex, options.ParentResult);
 

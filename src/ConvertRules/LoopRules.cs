@@ -57,8 +57,8 @@ internal class ForEachRule : LoopRule<ForEachRule>
         // and the body activity.
         var activityArguments = xBlock.FindInChildren("ForEach.Body").DeepFindInChildren("ActivityAction");
         var xActivityChildren = activityArguments.Children.ToList();
-        should.True(() => xActivityChildren.Count == 2);
-        should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
+        Should.True(() => xActivityChildren.Count == 2);
+        Should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
         var argument = xActivityChildren[0].DeepFindInChildren("DelegateInArgument");
         // The loop variable name becomes a designer variable by prefixing "$", e.g. Name="item"
         // gives "$item".
@@ -98,8 +98,8 @@ internal class ForEachRowRule : LoopRule<ForEachRowRule>
 
         var activityArguments = xBlock.FindInChildren("ForEachRow.Body").DeepFindInChildren("ActivityAction");
         var xActivityChildren = activityArguments.Children.ToList();
-        should.True(() => xActivityChildren.Count == 2);
-        should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
+        Should.True(() => xActivityChildren.Count == 2);
+        Should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
         var argument = xActivityChildren[0].DeepFindInChildren("DelegateInArgument");
         var argumentName = argument.Element.Attribute("Name").Value;
 
@@ -148,13 +148,13 @@ internal class RepeatNumberOfTimesXRule : LoopRule<RepeatNumberOfTimesXRule>
 
         var activityArguments = xBlock.FindInChildren("RepeatNumberOfTimesX.Body").DeepFindInChildren("ActivityAction");
         var xActivityChildren = activityArguments.Children.ToList();
-        should.True(() => xActivityChildren.Count == 2);
-        should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
+        Should.True(() => xActivityChildren.Count == 2);
+        Should.True(() => xActivityChildren[0].ActivityName == "ActivityAction.Argument");
         var argument = xActivityChildren[0].DeepFindInChildren("DelegateInArgument");
         var argumentName = argument.Element.Attribute("Name").Value;
         var argumentType = argument.GetAttribute("TypeArguments", false);
         // The index feeds the For block's Index, so it must be declared as Int32.
-        should.True(() => argumentType == "x:Int32");
+        Should.True(() => argumentType == "x:Int32");
 
 
         var repeatNumberOfTimesXResult = new ForConvertResult

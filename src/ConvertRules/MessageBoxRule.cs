@@ -1,6 +1,5 @@
 using System;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using UiPathCnv.Business.UiPath.Models;
 

@@ -13,7 +13,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "MoveIMAPMailMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "MoveIMAPMailMessage");
 
             // A literal folder name is quoted; an expression is copied as it stands.
             var (toFolder, isToFolderExpression) = getAttributeOrInArgumentOrNull("MailFolder", xBlock, contex, options.ParentResult);

@@ -13,7 +13,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "MoveOutlookMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "MoveOutlookMessage");
 
             // Each setting is written only when present, so an absent one keeps the target
             // default.

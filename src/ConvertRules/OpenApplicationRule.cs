@@ -2,7 +2,6 @@ using UiPathCnv.Business.UiPath.Models;
 using SherpaCore;
 using SherpaCore.Models;
 using Helpers;
-using Helpers.RegularExpressions;
 using System;
 
 namespace UiPathCnv.Business.ConvertRules;
@@ -20,7 +19,7 @@ internal class OpenApplicationRule : Rule<OpenApplicationRule>
             return null;
 
         var openApplication = prevOpenApp.Results.First().HeadItem;
-        should.True(()=>openApplication.Content.InternalName == nameof(LaunchApp));
+        Should.True(()=>openApplication.Content.InternalName == nameof(LaunchApp));
         return openApplication;
     }
 
@@ -39,7 +38,7 @@ internal class OpenApplicationRule : Rule<OpenApplicationRule>
             return null;
 
         var openApplication = prevOpenApp.Results.First().HeadItem;
-        should.True(()=>openApplication.Content.InternalName == nameof(LaunchApp));
+        Should.True(()=>openApplication.Content.InternalName == nameof(LaunchApp));
         return openApplication;
     }
 
@@ -49,7 +48,7 @@ internal class OpenApplicationRule : Rule<OpenApplicationRule>
     public static DesignerItem GetNearestLaunchApp(in RuleConvertResult parentResult)
     {
         var openApplication = GetNearestLaunchAppOrNull(parentResult);
-        should.True(()=>openApplication != null);
+        Should.True(()=>openApplication != null);
         return openApplication;
     }
 
@@ -70,7 +69,7 @@ internal class OpenApplicationRule : Rule<OpenApplicationRule>
                 var prevProcessId = prevLaunchApp.Content.Properties["ProcessID"].Value;
                 // The enclosing ProcessID must end in digits captured by the "num" group.
                 var numMatch = endNumRegex.Match(prevProcessId);
-                should.True(()=>numMatch.Success);
+                Should.True(()=>numMatch.Success);
                 var prevNum = int.Parse(numMatch.Groups["num"].Value);
                 num = prevNum;
             }

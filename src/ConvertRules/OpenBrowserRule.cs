@@ -2,7 +2,6 @@ using UiPathCnv.Business.UiPath.Models;
 using SherpaCore;
 using SherpaCore.Models;
 using Helpers;
-using Helpers.RegularExpressions;
 
 namespace UiPathCnv.Business.ConvertRules;
 
@@ -24,14 +23,14 @@ internal class OpenBrowserRule : Rule<OpenBrowserRule>
             return null;
 
         var openBroser = prevOpenBrowser.Results.First().HeadItem;
-        should.True(()=>openBroser.Content.InternalName == nameof(LaunchBrowser));
+        Should.True(()=>openBroser.Content.InternalName == nameof(LaunchBrowser));
         return openBroser;
     }
 
     public static DesignerItem GetNearestLaunchBrowser(in RuleConvertResult parentResult)
     {
         var openApplication = GetNearestLaunchBrowserOrNull(parentResult);
-        should.True(()=>openApplication != null);
+        Should.True(()=>openApplication != null);
         return openApplication;
     }
 
@@ -50,7 +49,7 @@ internal class OpenBrowserRule : Rule<OpenBrowserRule>
             {
                 var prevProcessId = prevLaunchBrowser.Content.Properties["ProcessID"].Value;
                 var numMatch = endNumRegex.Match(prevProcessId);
-                should.True(()=>numMatch.Success);
+                Should.True(()=>numMatch.Success);
                 var prevNum = int.Parse(numMatch.Groups["num"].Value);
                 num = prevNum;
             }

@@ -3,8 +3,6 @@ using SherpaCore.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UiPathCnv.Business.Project;
-using UiPathCnv.Business.Rule;
 using UiPathCnv.Business.Sherpa;
 
 namespace UiPathCnv.Business.ConvertRules
@@ -64,7 +62,7 @@ namespace UiPathCnv.Business.ConvertRules
                 && !HasUnhandledContinueOrBreak(result))
             {
                 var p = DesignerItem.Create(contex.BlocksPalette, "ProcessContainer");
-                var name = contex.GetNameForNewProcess(displayName, isFile: true);
+                var name = contex.GetNameForNewProcess(displayName, isRenameForDuplicate: true);
                 p.Content.DisplayName = name;
                 // DiagramName is stored as a quoted string, so a name Foo becomes "Foo" with its
                 // quotes.

@@ -1,6 +1,5 @@
 using System;
 using Helpers;
-using Sherpa;
 using SherpaCore;
 using SherpaCore.Models;
 using UiPathCnv.Business.UiPath.Models;

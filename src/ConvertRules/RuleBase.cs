@@ -3,11 +3,10 @@ using DiagramDesigner;
 using Helpers;
 using SherpaCore;
 using SherpaCore.Models;
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using UiPathCnv.Business.UiPath.Models;
-using Attribute = Helpers.Attribute;
 
 namespace UiPathCnv.Business.ConvertRules
 {
@@ -172,8 +171,7 @@ namespace UiPathCnv.Business.ConvertRules
             var expr = uipExpression;
 
             // Inside a catch block the source exception variable's .Message is rewritten to the
-            // target exception variable before translation. Note that the translator below is
-            // given uipExpression, not this rewritten expr.
+            // target exception variable before translation.
             var catchResult = convertResult.SearchParent(p => p is TryCatchRule.CatchConvertResult canchResult && !string.IsNullOrWhiteSpace(canchResult.ExceptionVarName)) as TryCatchRule.CatchConvertResult;
             if (catchResult is not null)
             {
@@ -218,7 +216,7 @@ namespace UiPathCnv.Business.ConvertRules
                 }
             }
 
-            var converted = expressionConverter.Convert(uipExpression, expressionVars,
+            var converted = expressionConverter.Convert(expr, expressionVars,
                 contex.Lang == ExpressionLangEm.CSharp,
                 contex.Lang == ExpressionLangEm.PowerShell,
                 out var unknownNames);

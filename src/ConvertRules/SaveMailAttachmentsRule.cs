@@ -13,7 +13,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "SaveAttachment");
+            var element = DesignerItem.Create(contex.BlocksPalette, "SaveAttachment");
 
             var (pathName, isPathNameExpression) = getAttributeOrInArgumentOrNull("FolderPath", xBlock, contex, options.ParentResult);
             if(pathName != null) {

@@ -13,7 +13,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "SaveMailMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "SaveMailMessage");
 
             // Settings that are absent are skipped, leaving the target defaults in place.
             var (pathName, isPathNameExpression) = getAttributeOrInArgumentOrNull("FilePath", xBlock, contex, options.ParentResult);

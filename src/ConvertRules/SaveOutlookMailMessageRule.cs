@@ -13,7 +13,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "SaveMailFromOutlookMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "SaveMailFromOutlookMessage");
 
             var (localPath, isLocalPathExpression) = getAttributeOrInArgumentOrNull("Folder", xBlock, contex, options.ParentResult);
             if(localPath != null) {

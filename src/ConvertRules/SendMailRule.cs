@@ -14,7 +14,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "SendMailMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "SendMailMessage");
 
             var (login, isLoginExpression) = getAttributeOrInArgumentOrNull("Email", xBlock, contex, options.ParentResult);
             if(login != null) {

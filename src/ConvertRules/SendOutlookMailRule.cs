@@ -14,7 +14,7 @@ namespace UiPathCnv.Business.ConvertRules {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options) {
             _checkIsRuleMatched(xBlock);
 
-            var element = DesignerItem.Create(ref contex.BlocksPalette, "SendOutlookMailMessage");
+            var element = DesignerItem.Create(contex.BlocksPalette, "SendOutlookMailMessage");
 
             var (accountName, isAccountNameExpression) = getAttributeOrInArgumentOrNull("Account", xBlock, contex, options.ParentResult);
             if(accountName != null) {

@@ -11,7 +11,7 @@ namespace UiPathCnv.Business.ConvertRules
     {
       _checkIsRuleMatched(in xBlock);
       DesignerItem val = DesignerItem.Create(contex.BlocksPalette, "OrchIsNeedStop");
-      string result = xBlock.GetOutArgument("ShouldStop.Result", contex.LangReference).name;
+      string result = xBlock.GetOutArgument("ShouldStop.Result", contex.LangReference).argumentValue;
       result = convertExpression(in result, in contex, options.ParentResult);
       val.Content.Properties["Result"].Value = result;
       // Returns a ShouldStopResult rather than the plain result type, so later rules can tell that

@@ -3,7 +3,6 @@ using SherpaCore.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UiPathCnv.Business.Rule;
 using Helpers;
 
 namespace UiPathCnv.Business.ConvertRules

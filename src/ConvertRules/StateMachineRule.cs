@@ -2,13 +2,11 @@ namespace UiPathCnv.Business.ConvertRules
 {
     using Helpers;
     using SherpaCore;
-    using SherpaCore.Base;
     using SherpaCore.Models;
     using System.Collections.Generic;
     using System.Linq;
     using System.Web;
     using UiPath = UiPath;
-    using Xaml = Xaml;
 
     internal class StateMachineRule : Rule<StateMachineRule>
     {

@@ -2,12 +2,10 @@ namespace UiPathCnv.Business.ConvertRules
 {
     using Helpers;
     using SherpaCore;
-    using SherpaCore.Base;
     using SherpaCore.Models;
     using System.Collections.Generic;
     using System.Linq;
     using UiPath = UiPath;
-    using Xaml = Xaml;
 
     internal class SwitchRule : Rule<SwitchRule>
     {

@@ -21,7 +21,7 @@ namespace UiPathCnv.Business.ConvertRules
             bool isFileNameSetted = false;
             foreach (var element in parseRule)
             {
-                string? contentRuleElement = getAttributeOrInArgumentOrNull("Image", element, contex, options.ParentResult).value;
+                string? contentRuleElement = getAttributeOrInArgumentOrNull("Image", element, contex, options.ParentResult).Expression;
                 // A SaveImage matches when its Image expression equals the converted Screenshot
                 // output. The first match ends the search, even if it has no FileName.
                 if (content == contentRuleElement)
@@ -41,7 +41,7 @@ namespace UiPathCnv.Business.ConvertRules
                 // With no match, FileName stays unset and a log entry asks for a manual change.
                 contex.AddMessageToLog($"{xBlock.IdRef}: Property FileName value should be manually changed!");
             }
-            string? delayBefore = getAttributeOrInArgumentOrNull("WaitBefore", xBlock, contex, options.ParentResult).value;
+            string? delayBefore = getAttributeOrInArgumentOrNull("WaitBefore", xBlock, contex, options.ParentResult).Expression;
             if (delayBefore != null)
             {
                 // WaitBefore is treated as milliseconds and DelayBefore as seconds, so 500 becomes

@@ -23,7 +23,7 @@ namespace UiPathCnv.Business.ConvertRules
       string exceptionForParse = xBlock.GetAttribute("Exception");
       // The exception comes from the attribute with its square brackets removed, or failing that
       // from the inner argument; HTML entities are then decoded before matching.
-      exceptionForParse = (exceptionForParse == null) ? xBlock.GetInArgument(contex.LangValue).name : exceptionForParse.UnwrapSqureBrakets().s;
+      exceptionForParse = (exceptionForParse == null) ? xBlock.GetInArgument(contex.LangValue).argumentValue : exceptionForParse.UnwrapSqureBrakets().UnwrapedString;
       exceptionForParse = HttpUtility.HtmlDecode(exceptionForParse);
       Match match = exceptionRegex.Match(exceptionForParse);
       string text = null;

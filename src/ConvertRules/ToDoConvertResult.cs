@@ -3,11 +3,8 @@ using SherpaCore;
 using SherpaCore.Models;
 using System;
 using System.Xml.XPath;
-using UiPathCnv.Business.Project;
-using UiPathCnv.Business.Rule;
 using UiPathCnv.Business.Sherpa;
 using UiPathCnv.Business.UiPath.Models;
-using UiPathCnv.Business.UiPath.Models.Helpers;
 
 namespace UiPathCnv.Business.ConvertRules
 {

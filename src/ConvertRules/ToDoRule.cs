@@ -55,11 +55,13 @@ namespace UiPathCnv.Business.ConvertRules
                 return xBlock.IsBlock ? ToDoConvertResult.Create( in xBlock , in contex , in o , in preix , convertStatus) : EmptyConvertResult.Instance;
             }
 
-            ToDoConvertResult res = new ToDoConvertResult(in xBlock);
+            ToDoConvertResult res = new ToDoConvertResult(in xBlock)
+            {
+                HeadItem = DesignerItem.Create(contex.BlocksPalette, "CollapseContainer"),
+                SherpaFolder = options.SherpaFolder
+            };
 
-            res.HeadItem = DesignerItem.Create(contex.BlocksPalette, "CollapseContainer");
             res.Parent = options.ParentResult;
-            res.SherpaFolder = options.SherpaFolder;
 
             // The variables child is converted first so its declarations attach to the container,
             // then excluded from the child loop below.

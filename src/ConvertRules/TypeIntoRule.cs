@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using SherpaCore.Models;
 using Helpers;
-using UiPathCnv.Business.ExpressionProcessing;
 using UiPathCnv.Business.Models;
 using UiPathCnv.Business.UiPath.Models;
 

@@ -1,9 +1,7 @@
 using SherpaCore.Models;
-using SherpaCoreBase;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using UiPathCnv.Business.ExpressionProcessing;
 using UiPathCnv.Business.Models;
 using UiPathCnv.Business.UiPath.Models;
 

@@ -33,7 +33,7 @@ internal abstract class BaseWhileRule<TRule> : Rule<TRule> where TRule : IConver
         var children = xBody == null ? xBlock.Children.Where(x => x.IsBlock) : xBody.Children.Where(x=>x != xVaribles);
         // The source holds at most one body activity, usually a Sequence. An empty loop gives a
         // While with no children.
-        should.True(children.Count() <= 1);
+        Should.True(children.Count() <= 1);
         if (children.Count() == 1)
         {
             var childRule = RuleBase.FindRule(children.First());

@@ -1,7 +1,6 @@
 using Helpers;
 
 using SherpaCore.Models;
-using SherpaCore.Models.TreeItems;
 
 using UiPathCnv.Business.Sherpa;
 using UiPathCnv.Business.UiPath.Models;

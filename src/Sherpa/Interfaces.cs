@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UiPathCnv.Business.ConvertRules;
 using UiPathCnv.Business.UiPath.Models;
-using UiPathCnv.Business.UiPath.Packaging;
 
 using Helpers;
 

@@ -59,13 +59,13 @@ public class Linker : Root.FriendToLinker, ILinker {
     switch (convertResult) {
       case IfConvertResult ifResult: {
         if (ifResult.Results.Count() == 0) {
-          connections.Add(ifResult.HeadItem.To(ref next, "Yes", "Input"));
+          connections.Add(ifResult.HeadItem.To(in next, "Yes", "Input"));
         } else {
           linkNextTo(ifResult.Results.Last(), in next, in connections);
         }
 
         if (ifResult.Else.Count() == 0) {
-          connections.Add(ifResult.HeadItem.To(ref next, "No", fixInConnector(in next, "InputLeft")));
+          connections.Add(ifResult.HeadItem.To(in next, "No", fixInConnector(in next, "InputLeft")));
         } else {
           linkNextTo(ifResult.Else.Last(), in next, in connections);
         }
@@ -78,7 +78,7 @@ public class Linker : Root.FriendToLinker, ILinker {
         } else {
           // With no finally, both the try head's "Out" and the last catch item lead on.
           // Catch.Last() throws if the catch list is empty.
-          connections.Add(tryCatchResult.HeadItem.To(ref next, "Out", "InputLeft"));
+          connections.Add(tryCatchResult.HeadItem.To(in next, "Out", "InputLeft"));
           linkNextTo(tryCatchResult.Catch.Last(), in next, in connections);
         }
 
@@ -103,10 +103,10 @@ public class Linker : Root.FriendToLinker, ILinker {
           // A collapse container leaves through its own "Out", not through its children, so only
           // the head is wired. The children are expected to be present.
           Should.True(toDoResult.Results.Count() > 0);
-          connections.Add(toDoResult.HeadItem.To(ref next, "Out", fixInConnector(in next, "InputLeft")));
+          connections.Add(toDoResult.HeadItem.To(in next, "Out", fixInConnector(in next, "InputLeft")));
         } else {
           Should.True(toDoResult.HeadItem.Content.InternalName == "ToDoBlock");
-          connections.Add(toDoResult.HeadItem.To(ref next, "Next", "Input"));
+          connections.Add(toDoResult.HeadItem.To(in next, "Next", "Input"));
         }
 
 
@@ -121,11 +121,11 @@ public class Linker : Root.FriendToLinker, ILinker {
             // branch already points to a node in the same flowchart.
             case IfConvertResult ifLast: {
               if (ifLast.Results.Count() == 0) {
-                connections.Add(ifLast.HeadItem.To(ref next, "Yes", "Input"));
+                connections.Add(ifLast.HeadItem.To(in next, "Yes", "Input"));
               }
 
               if (ifLast.Else.Count() == 0) {
-                connections.Add(ifLast.HeadItem.To(ref next, "No", "Input"));
+                connections.Add(ifLast.HeadItem.To(in next, "No", "Input"));
               }
 
               break;
@@ -149,13 +149,13 @@ public class Linker : Root.FriendToLinker, ILinker {
       }
       // Both branches of a trivial If lead to the same next block.
       case TrivialIfResult trivialIfResult: {
-        connections.Add(trivialIfResult.HeadItem.To(ref next, "Yes", "Input"));
-        connections.Add(trivialIfResult.HeadItem.To(ref next, "No", "Input"));
+        connections.Add(trivialIfResult.HeadItem.To(in next, "Yes", "Input"));
+        connections.Add(trivialIfResult.HeadItem.To(in next, "No", "Input"));
         break;
       }
       default: {
         if (convertResult.HeadItem.CanHasNext) {
-          connections.Add(convertResult.HeadItem.To(ref next, "Next", "Input"));
+          connections.Add(convertResult.HeadItem.To(in next, "Next", "Input"));
         }
 
         break;
@@ -185,14 +185,14 @@ public class Linker : Root.FriendToLinker, ILinker {
 
       switch (cur) {
         case TryCatchConvertResult tryCatch: {
-          linkResults(in tryCatch.Results, in connections, in cancellation);
-          linkResults(in tryCatch.Catch, in connections, in cancellation);
+          linkResults(tryCatch.Results, in connections, in cancellation);
+          linkResults(tryCatch.Catch, in connections, in cancellation);
           // First() throws on an empty try or catch list. Both lists are expected to hold at least
           // one item.
           connections.Add(tryCatch.HeadItem.To(tryCatch.Results.First().HeadItem, "Next", "Input"));
           connections.Add(tryCatch.HeadItem.To(tryCatch.Catch.First().HeadItem, "Error", "InputLeft"));
           if (tryCatch.Finally.Count() > 0) {
-            linkResults(in tryCatch.Finally, in connections, in cancellation);
+            linkResults(tryCatch.Finally, in connections, in cancellation);
             connections.Add(tryCatch.HeadItem.To(tryCatch.Finally.First().HeadItem, "Out", "InputLeft"));
             // With a finally, the catch tail flows into it rather than onward. The finally tail is
             // linked later by linkNextTo.
@@ -204,12 +204,12 @@ public class Linker : Root.FriendToLinker, ILinker {
         case IfConvertResult ifResult: {
           if (ifResult.Results.Count() > 0) {
             connections.Add(ifResult.HeadItem.To(ifResult.Results.First().HeadItem, "Yes", "Input"));
-            linkResults(in ifResult.Results, in connections, in cancellation);
+            linkResults(ifResult.Results, in connections, in cancellation);
           }
 
           if (ifResult.Else.Count() > 0) {
             connections.Add(ifResult.HeadItem.To(ifResult.Else.First().HeadItem, "No", "InputLeft"));
-            linkResults(in ifResult.Else, in connections, in cancellation);
+            linkResults(ifResult.Else, in connections, in cancellation);
           }
 
           break;
@@ -220,7 +220,7 @@ public class Linker : Root.FriendToLinker, ILinker {
           Should.True(() => loopResult.Results.Count() > 0);
           connections.Add(loopResult.HeadItem.To(loopResult.Results.First().HeadItem,
                                                  loopResult.OutIterationConnection, "InputLeft"));
-          linkResults(in loopResult.Results, in connections, in cancellation);
+          linkResults(loopResult.Results, in connections, in cancellation);
 
           linkNextTo(loopResult.Results.Last(), loopResult.HeadItem, in connections);
           break;
@@ -236,7 +236,7 @@ public class Linker : Root.FriendToLinker, ILinker {
             caseNam++;
           }
 
-          linkResults(in switchResult.Results, in connections, in cancellation);
+          linkResults(switchResult.Results, in connections, in cancellation);
 
           if (switchResult.Results.Count() > 0) {
             connections.Add(switchResult.HeadItem.To(switchResult.Results.First().HeadItem, "Default", "Input"));
@@ -247,7 +247,7 @@ public class Linker : Root.FriendToLinker, ILinker {
         case ToDoConvertResult toDoResult: {
           if (toDoResult.HeadItem.Content.InternalName == "CollapseContainer") {
             connections.Add(toDoResult.HeadItem.To(toDoResult.Results.First().HeadItem, "Next", "Input"));
-            linkResults(in toDoResult.Results, in connections, in cancellation);
+            linkResults(toDoResult.Results, in connections, in cancellation);
           }
 
           break;
@@ -261,7 +261,7 @@ public class Linker : Root.FriendToLinker, ILinker {
           break;
         }
         case ContainerConvertResult containerResult: {
-          linkResults(in containerResult.Results, in connections, in cancellation);
+          linkResults(containerResult.Results, in connections, in cancellation);
           break;
         }
       }
@@ -462,27 +462,27 @@ public class Linker : Root.FriendToLinker, ILinker {
   private static void removeContinueBreakAndReconnectItems(in Root root, in RuleConvertResult convertResult) {
     if (convertResult is ContinueConvertResult) {
       var continueItem = convertResult.HeadItem;
-      root.DesignerItems.Remove(continueItem);
+      get_DesignerItems(root).Remove(continueItem);
       var loop = convertResult.SearchParent(r => r is LoopConvertResult);
       var continueConnections = root.Connections.Where(c => c.SinkID == continueItem.ID).ToList();
-      root.Connections.RemoveAll(c => c.SourceID == continueItem.ID);
-      root.Connections.RemoveAll(c => c.SinkID == continueItem.ID);
+      get_Connections(root).RemoveAll(c => c.SourceID == continueItem.ID);
+      get_Connections(root).RemoveAll(c => c.SinkID == continueItem.ID);
       foreach (var c in continueConnections) {
-        root.Connections.Add(loop.HeadItem.From(c.SourceID, c.SourceConnectorName));
+        get_Connections(root).Add(loop.HeadItem.From(c.SourceID, c.SourceConnectorName));
       }
     } else if (convertResult is BreakConvertResult) {
       var breakItem = convertResult.HeadItem;
-      root.DesignerItems.Remove(breakItem);
+      get_DesignerItems(root).Remove(breakItem);
       var loop = convertResult.SearchParent(r => r is LoopConvertResult);
       // Single requires the loop to have exactly one "Next" edge. That holds only after
       // linkFreeItemsToStop has run, because it gives a loop with no follower an edge to stop.
       var loopNextConnection = root.Connections.Single(c => c.SourceID == loop.HeadItem.ID && c.SourceConnectorName == "Next");
       var loopNextItem = root.DesignerItems.Single(i => i.ID == loopNextConnection.SinkID);
       var breakConnections = root.Connections.Where(c => c.SinkID == breakItem.ID).ToList();
-      root.Connections.RemoveAll(c => c.SourceID == breakItem.ID);
-      root.Connections.RemoveAll(c => c.SinkID == breakItem.ID);
+      get_Connections(root).RemoveAll(c => c.SourceID == breakItem.ID);
+      get_Connections(root).RemoveAll(c => c.SinkID == breakItem.ID);
       foreach (var c in breakConnections) {
-        root.Connections.Add(loopNextItem.From(c.SourceID, c.SourceConnectorName));
+        get_Connections(root).Add(loopNextItem.From(c.SourceID, c.SourceConnectorName));
       }
     }
   }
@@ -596,14 +596,14 @@ public class Linker : Root.FriendToLinker, ILinker {
     contex.Cancellation.Check();
     contex.ProgessCallback.Link.Start();
 
-    linkResults(in convertResult, root.Connections, contex.Cancellation);
+    linkResults(in convertResult, get_Connections(root), contex.Cancellation);
 
     var idsResultsDic = new Dictionary<Guid, RuleConvertResult>();
     var processesResults = new List<ProcessConvertResult>();
     convertResult.VisitAll(r => {
       var item = r.HeadItem;
       Should.False(r is EmptyConvertResult || item is null);
-      root.DesignerItems.Add(r.HeadItem);
+      get_DesignerItems(root).Add(r.HeadItem);
       // The same head may be visited more than once. Only the first result is kept, so each
       // process is converted once. Items are still added to DesignerItems on every visit.
       if (!idsResultsDic.ContainsKey(r.HeadItem.ID)) {
@@ -615,11 +615,11 @@ public class Linker : Root.FriendToLinker, ILinker {
     });
     contex.Cancellation.Check();
 
-    root.Connections.Add(root.Start.HeadItem.To(convertResult.HeadItem, "Next", "Input"));
+    get_Connections(root).Add(root.Start.HeadItem.To(convertResult.HeadItem, "Next", "Input"));
 
     contex.Cancellation.Check();
-    linkFreeItemsToStop(in convertResult, root.Stop.HeadItem, root.Connections);
-    root.DesignerItems.Add(root.Stop.HeadItem);
+    linkFreeItemsToStop(in convertResult, root.Stop.HeadItem, get_Connections(root));
+    get_DesignerItems(root).Add(root.Stop.HeadItem);
     // Start and stop are added after the visit. Dictionary.Add would throw if either ID had
     // already been registered from the tree.
     idsResultsDic.Add(root.Start.HeadItem.ID, root.Start);
@@ -629,7 +629,7 @@ public class Linker : Root.FriendToLinker, ILinker {
     contex.Cancellation.Check();
     var blocksPalette = contex.BlocksPalette;
     var addMessageToLog = contex.AddMessageToLog;
-    convertResult.VisitAll(r => replaceDoWhileToIfAndReconnectItems(root.Connections, root.DesignerItems, r, in blocksPalette, in addMessageToLog));
+    convertResult.VisitAll(r => replaceDoWhileToIfAndReconnectItems(get_Connections(root), get_DesignerItems(root), r, in blocksPalette, in addMessageToLog));
 
 
     // Workflow processes are deduplicated by process name, and only the first is built. Other
@@ -643,13 +643,13 @@ public class Linker : Root.FriendToLinker, ILinker {
         }
       } else {
         var processRoot = Root.CreateFrom(processResult.Root, contex, processResult.ProcessName, this, arranger, processResult.SherpaFolder);
-        root.Processes.Add(processRoot);
+        get_Processes(root).Add(processRoot);
       }
     }
 
     foreach (var wfre in wfres) {
       var processRoot = Root.CreateFrom(wfre.Value, contex, wfre.Key, this, arranger, wfre.Value.SherpaFolder);
-      root.Processes.Add(processRoot);
+      get_Processes(root).Add(processRoot);
     }
 
     contex.Cancellation.Check();

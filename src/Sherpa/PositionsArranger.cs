@@ -7,14 +7,6 @@ using UiPathCnv.Business.ConvertRules;
 
 namespace UiPathCnv.Business.Sherpa
 {
-    public interface IPositionsArranger
-    {
-        void ArrangeEmptyProject(in DesignerItem start, in DesignerItem stop);
-
-        void Arrange(in Root root, in ConvertContext contex,
-            in IReadOnlyDictionary<Guid, RuleConvertResult> idsResultsDic);
-    }
-
     /// <summary>
     /// Arranges positions of factory-create items on the graph
     /// </summary>
@@ -50,7 +42,7 @@ namespace UiPathCnv.Business.Sherpa
                 PositionsArranger.setLeft(i, 0);
             }
 
-            setRelativePositions(in root.Connections, in root.DesignerItems, in relativeLeft, in relativeTop, in idsResultsDic);
+            setRelativePositions(root.Connections, root.DesignerItems, in relativeLeft, in relativeTop, in idsResultsDic);
 
             contex.Cancellation.Check();
 
@@ -426,7 +418,7 @@ namespace UiPathCnv.Business.Sherpa
                     var relativeLeft = new RelativePosition(root.DesignerItems);
                     var relativeTop = new RelativePosition(root.DesignerItems);
 
-                    setRelativePositions(in root.Connections, in root.DesignerItems,
+                    setRelativePositions(root.Connections, root.DesignerItems,
                         in relativeLeft, in relativeTop, in idsResultsDic);
 
                     contex.Cancellation.Check();

@@ -2,7 +2,7 @@ using Helpers;
 
 using Newtonsoft.Json.Linq;
 
-using SherpaCore.Models.DiagramProperty;
+using static SherpaCore.Models.DiagramProperty;
 
 using System;
 using System.Collections;
