@@ -7,7 +7,7 @@ using Helpers;
 namespace SherpaCore.Models;
 
 /// <summary>
-/// A variable or parameter of a process, written into its .process file.
+/// A variable or parameter of a process, written into its .process file; a Logical value as $True or $False.
 /// </summary>
 public class DiagramProperty : IXmlable
 {
@@ -32,7 +32,7 @@ public class DiagramProperty : IXmlable
     public string ToXml(TagRenderMode renderMode) =>
         new XElement("Property",
             new XAttribute(nameof(Name), Name),
-            new XAttribute(nameof(Value), Convert.ToString(Value, CultureInfo.InvariantCulture) ?? ""),
+            new XAttribute(nameof(Value), Value is bool b ? (b ? "$True" : "$False") : Convert.ToString(Value, CultureInfo.InvariantCulture) ?? ""),
             new XAttribute(nameof(Type), Type.Name),
             new XAttribute(nameof(IsGlobal), IsGlobal),
             new XAttribute(nameof(Direction), Direction)).ToString(SaveOptions.DisableFormatting);
