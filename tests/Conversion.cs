@@ -6,6 +6,9 @@ using UiPathCnv.Business;
 using UiPathCnv.Business.Sherpa;
 using UiPathCnv.Business.UiPath.Models;
 
+// Convertor restarts the static MyGuid sequence per run, so conversions must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace UiPathCnv.Business.Tests;
 
 /// <summary>
@@ -54,7 +57,7 @@ public sealed class Conversion
     /// <summary>Log lines that tell of a rule's exception (they carry a stack trace).</summary>
     public IEnumerable<string> Errors => Log.Where(l => l.Contains("Exception"));
 
-    private sealed class NoCancellation : ICancellationCheck
+    internal sealed class NoCancellation : ICancellationCheck
     {
         public void Check() { }
     }

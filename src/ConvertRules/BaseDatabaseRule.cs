@@ -47,9 +47,9 @@ internal abstract class BaseDatabaseRule<TRule> : Rule<TRule> where TRule : ICon
 
         if (dbconnection is not null)
         {
-            // Square brackets around the connection expression are removed before it is stored.
+            // Square brackets around the connection expression are removed and it is converted before it is stored.
             dbconnection = dbconnection.UnwrapSqureBrakets().UnwrapedString;
-            item.Content.Properties["Connection"].Value = dbconnection;
+            item.Content.Properties["Connection"].Value = convertExpression(dbconnection, contex, parentResult);
         }
     }
     protected void _setCommonProperties(in DesignerItem item, in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult)

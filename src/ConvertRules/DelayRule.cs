@@ -26,7 +26,7 @@ namespace UiPathCnv.Business.ConvertRules
             // With no Duration attribute, the in argument is used and units stay Milliseconds.
             if (s == null)
             {
-                s = convertExpression(xBlock.GetInArgument(contex.LangValue).Item1, contex, options.ParentResult);
+                s = convertExpression(xBlock.GetInArgument("Delay.Duration", contex.LangValue).Item1, contex, options.ParentResult);
             }
             else
             {

@@ -33,7 +33,7 @@ internal class ExcelWriteCellRule : Rule<ExcelWriteCellRule>
 
         if (innerXml != null)
         {
-            text = RuleBase.convertExpression(innerXml, contex, options.ParentResult);
+            text = RuleBase.convertExpression(System.Web.HttpUtility.HtmlDecode(innerXml), contex, options.ParentResult);
             // Text taken from the child element is always an expression, so it is never quoted.
             Text_IsCS = true;
         }

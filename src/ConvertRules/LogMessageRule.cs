@@ -43,7 +43,7 @@ namespace UiPathCnv.Business.ConvertRules
                 // handled.
                 var messageElement = xBlock.FindInChildren("LogMessage.Message").DeepFindInChildren(x => ValueTypes.Types.Contains(x.ActivityName)).Element;      // incaution: <x:null
                 var innerXmlOption = false;
-                resultArg = XmlHelper.InnerXml(messageElement, ref innerXmlOption);
+                resultArg = System.Web.HttpUtility.HtmlDecode(XmlHelper.InnerXml(messageElement, ref innerXmlOption));
             }
             // Strips the outer square brackets, so ["Path exists"] becomes "Path exists" before it
             // is converted.

@@ -139,10 +139,10 @@ internal class RepeatNumberOfTimesXRule : LoopRule<RepeatNumberOfTimesXRule>
 
         // Each bound comes from the attribute form first, else from the inner XML of the language
         // element under the matching child.
-        var strStartAt = xBlock.Element.Attribute("StartAt")?.Value ??
+        var strStartAt = xBlock.GetAttribute("StartAt", true) ??
                          xBlock.FindInChildren("RepeatNumberOfTimesX.StartAt").DeepFindInChildren(contex.LangValue)
                              .Element.InnerXml();
-        var strNumberOfTimesXTimes = xBlock.Element.Attribute("NumberOfTimes")?.Value ??
+        var strNumberOfTimesXTimes = xBlock.GetAttribute("NumberOfTimes", true) ??
                                      xBlock.FindInChildren("RepeatNumberOfTimesX.NumberOfTimes")
                                          .DeepFindInChildren(contex.LangValue).Element.InnerXml();
 

@@ -249,7 +249,7 @@ namespace UiPathCnv.Business.ConvertRules
                 if (expression is null)
                 {
                     var inArg = $"{xBlock.ActivityName}.{argumentName}";
-                    return getAttributeOrInArgumentOrNull(inArg, in xBlock, in contex, in parentResult);
+                    return getAttributeOrInArgumentOrNull(inArg, in xBlock, in contex, in parentResult, in isConvertExpression);
                 }
                 // "{x:Null}" is the XAML null markup, so it is treated as absent.
                 if (expression == "{x:Null}")

@@ -29,7 +29,7 @@ namespace UiPathCnv.Business.ConvertRules
             var filter = xBlock.GetAttribute("Filter");
             // Filter is read only as an attribute. A blank value or {x:Null} leaves the property
             // unset, and any other value is quoted as a literal.
-            if (!string.IsNullOrWhiteSpace(filter))
+            if (!string.IsNullOrWhiteSpace(filter) && filter != "{x:Null}")
             {
                 designerParent.Content.Properties["Filter"].Value = $"\"{filter}\"";
             }

@@ -24,13 +24,13 @@ namespace UiPathCnv.Business.ConvertRules
             var (itemslist, isVatiable) = getAttributeOrInArgumentOrNull("MultipleItems", xBlock, contex, options.ParentResult);
             if (itemslist != null)
             {
-                // Only a variable in braces is split. It is split on commas, each part is trimmed
-                // and then wrapped in quotes.
+                // Only a variable in braces is split. It is split on commas and each part is
+                // trimmed; the parts keep their own quotes.
                 if (isVatiable && itemslist.StartsWith('{') && itemslist.EndsWith('}'))
                 {
                     // {"i1", "i2"}
                     multipleItemsList.AddRange(
-                        itemslist.TrimStart('{').TrimEnd('}').Split(',').Select(i => $"\"{i.Trim()}\"")
+                        itemslist.TrimStart('{').TrimEnd('}').Split(',').Select(i => i.Trim())
                     );
                 }
                 else

@@ -76,16 +76,16 @@ internal class TryCatchRule : Rule<TryCatchRule>
                                                                            ParentRule = this
                                                                          }));
 
-    // The try branch gets a closing stop step unless its last step already throws or is a
-    // ReturnOrStop.
-    if (tryCatch.Results.Last() is not ThrowConvertResult &&
+    // With a usable catch, the try branch gets a closing stop step unless its last step already
+    // throws or is a ReturnOrStop.
+    if (Catches.Count > 0 && tryCatch.Results.Last() is not ThrowConvertResult &&
         tryCatch.Results.Last().HeadItem?.Content?.InternalName != "ReturnOrStop")
     {
       tryCatch.AddResult(new RuleConvertResult() { HeadItem = contex.CreateNewStop(), Parent = options.ParentResult });
     }
 
-    // With no usable catch the container is dropped: the try steps, the stop step and the finally
-    // are returned as one sequence, which becomes their parent.
+    // With no usable catch the container is dropped: the try steps and the finally are returned
+    // as one sequence, which becomes their parent.
     if (Catches.Count == 0)
     {
       var sequence = new SequenceConvertResult() { Parent = options.ParentResult };

@@ -27,6 +27,7 @@ internal class WindowScopeRule : Rule<WindowScopeRule>
 
     var result = new OpenApplicationConvertResult()
     {
+      UiPathSelector = selector,
       IdRef = xBlock.IdRef,
       Parent = options.ParentResult
     };

@@ -380,7 +380,7 @@ public class Linker : Root.FriendToLinker, ILinker {
       var item = r.HeadItem;
 
       switch (r) {
-        case IfConvertResult: {
+        case IfConvertResult or TrivialIfResult: {
           bool hasYes = connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Yes") is not null;
           if (!hasYes) {
             connections.Add(item.To(stop, "Yes", "Input"));
@@ -393,7 +393,7 @@ public class Linker : Root.FriendToLinker, ILinker {
 
           break;
         }
-        case WhileConvertResult: {
+        case WhileConvertResult or DoWhileConvertResult: {
           if (connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Next") is null) {
             connections.Add(item.To(stop, "Next", "Input"));
           }
@@ -499,6 +499,7 @@ public class Linker : Root.FriendToLinker, ILinker {
       var doWhileItem = doWhile.HeadItem;
       try {
         var lastIterationItem = doWhile.Results.Last().HeadItem;
+        var ifConvertItem = doWhile.CreateIfItem(in blocksPalette);
         // When the body ends in an If, both branch tails return to the loop head. Each branch's
         // edge back must be moved to the new If separately. An empty branch gives a null here and
         // is skipped.
@@ -514,7 +515,6 @@ public class Linker : Root.FriendToLinker, ILinker {
           Connection? noIterationConection = noResult is null ? null : connectionsList.Single(c => c.SourceID == noResult.HeadItem.ID && c.SinkID == doWhileItem.ID);
 
           designerItems.Remove(doWhileItem);
-          var ifConvertItem = doWhile.CreateIfItem(in blocksPalette);
           designerItems.Add(ifConvertItem);
           var iterationConection = connectionsList.Single(c => c.SourceID == doWhileItem.ID && c.SourceConnectorName == "Iteration");
           connectionsList.Remove(iterationConection);
@@ -538,7 +538,6 @@ public class Linker : Root.FriendToLinker, ILinker {
         } else {
           var iterationConection = connectionsList.Single(c => c.SourceID == lastIterationItem.ID && c.SinkID == doWhileItem.ID);
           designerItems.Remove(doWhileItem);
-          var ifConvertItem = doWhile.CreateIfItem(in blocksPalette);
           designerItems.Add(ifConvertItem);
 
           var outIterationConection = connectionsList.Single(c => c.SourceID == doWhileItem.ID && c.SourceConnectorName == "Iteration");
@@ -569,14 +568,17 @@ public class Linker : Root.FriendToLinker, ILinker {
           connectionsList.Add(lastIterationItem.To(ifConvertItem, iterationConection.SourceConnectorName, "Input"));
         }
 
-        // Every edge still entering the old loop head comes from outside the loop. These are
-        // redirected to the first body item, and all remaining edges of the old head are dropped.
+        // Edges still entering the old loop head from outside the loop are redirected to the first
+        // body item; those from inside it (a continue, an empty branch of a closing If) go to the
+        // new If. All remaining edges of the old head are dropped.
         var remConns = connectionsList.Where(c => c.SinkID == doWhileItem.ID).ToList();
         connectionsList.RemoveAll(c => c.SourceID == doWhileItem.ID);
         connectionsList.RemoveAll(c => c.SinkID == doWhileItem.ID);
         var throughItem = doWhile.Results.First().HeadItem;
+        var bodyIds = new HashSet<Guid>();
+        doWhile.Results.ToList().ForEach(r => r.VisitAll(b => bodyIds.Add(b.HeadItem.ID)));
         foreach (var conn in remConns) {
-          connectionsList.Add(throughItem.From(conn.SourceID, conn.SourceConnectorName));
+          connectionsList.Add((bodyIds.Contains(conn.SourceID) ? ifConvertItem : throughItem).From(conn.SourceID, conn.SourceConnectorName));
         }
       } catch (Exception ex) {
         addMessageToLog($"Exception for DoWhile(IdRef={doWhile.IdRef}):{Environment.NewLine}" +

@@ -38,7 +38,10 @@ public class ClassMain
         }
 
         var comparer = isCSharp ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase;
-        var names = new Dictionary<string, string>(variables ?? [], comparer);
+        variables ??= [];
+        // VB names are not case-sensitive: names that differ only in case share one entry here, and the exact spelling is looked up first.
+        var names = new Dictionary<string, string>(comparer);
+        foreach (var (key, value) in variables) names.TryAdd(key, value);
         var result = new StringBuilder();
         int i = 0;
         while (i < expression.Length)
@@ -59,7 +62,7 @@ public class ClassMain
             else if (!isPowerShell && (char.IsLetter(c) || c == '_'))
             {
                 i = nameEnd(expression, i);
-                result.Append(convertName(expression, start, i, names, isCSharp, unknown));
+                result.Append(convertName(expression, start, i, variables, names, isCSharp, unknown));
             }
             else if (char.IsDigit(c))
             {
@@ -77,14 +80,14 @@ public class ClassMain
         return result.ToString();
     }
 
-    private static string convertName(string expression, int start, int end, Dictionary<string, string> names, bool isCSharp, List<string> unknown)
+    private static string convertName(string expression, int start, int end, Dictionary<string, string> variables, Dictionary<string, string> names, bool isCSharp, List<string> unknown)
     {
         var name = expression[start..end];
         if (previousChar(expression, start) == '.')
         {
             return name;
         }
-        if (names.TryGetValue(name, out var renamed))
+        if (variables.TryGetValue(name, out var renamed) || names.TryGetValue(name, out renamed))
         {
             return "$" + renamed;
         }
