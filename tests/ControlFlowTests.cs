@@ -1,13 +1,12 @@
 using System.Xml.Linq;
 using UiPathCnv.Business.Sherpa;
 
+using static UiPathCnv.Business.Tests.Process;
+
 namespace UiPathCnv.Business.Tests;
 
 public class ControlFlowTests
 {
-    private static string Name(XElement block) => (string)block.Attribute("InternalName");
-    private static string Display(XElement block) => (string)block.Attribute("DisplayName");
-    private static string Prop(XElement block, string name) => Process.Prop(block, name);
     private static string Value(XElement block) => Prop(block, "Value");
     private static XElement With(Process p, string name, string prop, string value) => p.Blocks(name).Single(b => Prop(b, prop) == value);
     private static XElement Log(Process p, string value) => With(p, "Log", "Value", value);
@@ -37,14 +36,14 @@ public class ControlFlowTests
         var c = Run("Flow_Branches");
         var p = c.Main;
         var ifBig = p.Next(p.Block("Start"));
-        Assert.Equal(("IfCondition", "If big", "$count > 1"), (Name(ifBig), Display(ifBig), Prop(ifBig, "Condition")));
+        Assert.Equal(("IfCondition", "If big", "$count > 1"), (InternalName(ifBig), DisplayName(ifBig), Prop(ifBig, "Condition")));
         var (then, @else) = (Log(p, "\"then\""), Log(p, "\"else\""));
         Assert.Same(then, p.Next(ifBig, "Yes"));
         Assert.Same(@else, p.Next(ifBig, "No"));
         Assert.Equal(("Input", "InputLeft"), (p.SinkConnector(ifBig, then), p.SinkConnector(ifBig, @else)));
 
         var grade = If(p, "$count = 1");
-        Assert.Equal("Grade", Display(grade));
+        Assert.Equal("Grade", DisplayName(grade));
         Assert.All(new[] { then, @else }, tail => Assert.Same(grade, p.Next(tail)));
         Assert.Same(Log(p, "\"one\""), p.Next(grade, "Yes"));
         var elseIf = p.Next(grade, "No");
@@ -54,14 +53,14 @@ public class ControlFlowTests
 
         var @switch = p.Block("SwitchCase");
         Assert.All(new[] { "\"one\"", "\"two\"", "\"many\"" }, tail => Assert.Same(@switch, p.Next(Log(p, tail))));
-        Assert.Equal(("By mode", "$mode", "a", "b", ""), (Display(@switch), Prop(@switch, "Statement"),
+        Assert.Equal(("By mode", "$mode", "a", "b", ""), (DisplayName(@switch), Prop(@switch, "Statement"),
             Prop(@switch, "Condition1"), Prop(@switch, "Condition2"), Prop(@switch, "Condition3")));
         Assert.Same(Log(p, "\"is a\""), p.Next(@switch, "Yes1"));
         Assert.Equal("InputLeft", p.SinkConnector(@switch, Log(p, "\"is a\"")));
         Assert.Same(Log(p, "\"is b\""), p.Next(@switch, "Yes2"));
         Assert.Same(Log(p, "\"other\""), p.Next(@switch, "Default"));
         Assert.All(new[] { "\"is a\"", "\"is b\"", "\"other\"" }, tail => Assert.Same(Log(p, "\"done\""), p.Next(Log(p, tail))));
-        Assert.Equal("ReturnOrStop", Name(p.Next(Log(p, "\"done\""))));
+        Assert.Equal("ReturnOrStop", InternalName(p.Next(Log(p, "\"done\""))));
         Assert.All(new[] { "If", "IfElseIf", "Switch" }, a => Assert.Equal(1, Count(c, a)));
     }
 
@@ -73,7 +72,7 @@ public class ControlFlowTests
         Assert.Equal(["Start", "While", "ForeachList", "ForeachRows", "For", "Log", "ReturnOrStop"], p.MainLine());
 
         var loop = p.Block("While");
-        Assert.Equal(("Count up", "$i < 3"), (Display(loop), Prop(loop, "Condition")));
+        Assert.Equal(("Count up", "$i < 3"), (DisplayName(loop), Prop(loop, "Condition")));
         var first = p.Next(loop, "Iteration");
         Assert.Equal(("$i + 1", "InputLeft"), (Value(first), p.SinkConnector(loop, first)));
         var check = p.Next(first);
@@ -112,8 +111,8 @@ public class ControlFlowTests
         var decision = If(p, "$count < 3");
         Assert.Same(Log(p, "$count + 1"), p.Next(decision, "Yes"));
         var report = p.Next(decision, "No");
-        Assert.Equal(("ProcessContainer", "FC Report", "\"FC Report\""), (Name(report), Display(report), Prop(report, "DiagramName")));
-        Assert.Equal("ReturnOrStop", Name(p.Next(report)));
+        Assert.Equal(("ProcessContainer", "FC Report", "\"FC Report\""), (InternalName(report), DisplayName(report), Prop(report, "DiagramName")));
+        Assert.Equal("ReturnOrStop", InternalName(p.Next(report)));
         Assert.Equal("0", p.Variable("count"));
 
         Assert.Equal(["FC Report.process"], Files(c, "processes"));
@@ -132,7 +131,7 @@ public class ControlFlowTests
         Assert.Equal("\"Machine\"", Prop(c.Main.Block("ProcessContainer"), "DiagramName"));
 
         var m = c.Processes["StateMachine_1/Machine.process"];
-        XElement State(string name) => m.Blocks("ProcessContainer").Single(b => Display(b) == name);
+        XElement State(string name) => m.Blocks("ProcessContainer").Single(b => DisplayName(b) == name);
         Assert.Same(State("Init"), m.Next(m.Block("Start")));
         Assert.Equal("\"Work\"", Prop(State("Work"), "DiagramName"));
         var retry = m.Next(State("Work"));
@@ -143,7 +142,7 @@ public class ControlFlowTests
         Assert.Same(Log(m, "\"leaving\""), m.Next(done, "Yes"));  // the transition's action
         Assert.Same(State("Final"), m.Next(Log(m, "\"leaving\"")));
         Assert.Same(State("Work"), m.Next(done, "No"));  // no transition holds: the state runs again
-        Assert.Equal("ReturnOrStop", Name(m.Next(State("Final"))));
+        Assert.Equal("ReturnOrStop", InternalName(m.Next(State("Final"))));
         Assert.Equal("0", m.Variable("tries"));
 
         Assert.Equal(["$tries + 1"], Chain(c.Processes["StateMachine_1/Work.process"]).SkipLast(1).Select(Value));
@@ -161,10 +160,10 @@ public class ControlFlowTests
         var init = m.Next(m.Block("Start"));
         var always = m.Next(init);
         Assert.Equal("$True", Prop(always, "Condition"));
-        Assert.Equal("Work", Display(m.Next(always, "Yes")));
+        Assert.Equal("Work", DisplayName(m.Next(always, "Yes")));
         var skip = m.Next(always, "No");
         Assert.Equal("$tries > 5", Prop(skip, "Condition"));
-        Assert.Equal("Final", Display(m.Next(skip, "Yes")));
+        Assert.Equal("Final", DisplayName(m.Next(skip, "Yes")));
         Assert.Same(init, m.Next(skip, "No"));
     }
 
@@ -174,9 +173,9 @@ public class ControlFlowTests
         var c = Run("Flow_TryCatch");
         var p = c.Main;
         var (work, more) = (p.Blocks("TryCatchContainer").First(), p.Blocks("TryCatchContainer").Last());
-        Assert.Equal(("Try work", "Try more"), (Display(work), Display(more)));
+        Assert.Equal(("Try work", "Try more"), (DisplayName(work), DisplayName(more)));
         Assert.Same(work, p.Next(p.Block("Start")));
-        (string, string, string) Abort(XElement b) => (Name(b), Prop(b, "ThrowException"), Prop(b, "TypeException"));
+        (string, string, string) Abort(XElement b) => (InternalName(b), Prop(b, "ThrowException"), Prop(b, "TypeException"));
 
         Assert.Equal("\"try\"", Value(p.Next(work)));
         var @throw = p.Next(p.Next(work));
@@ -190,7 +189,7 @@ public class ControlFlowTests
         Assert.Same(more, p.Next(@finally));
 
         Assert.Same(Log(p, "\"more\""), p.Next(more));
-        Assert.Equal("ReturnOrStop", Name(p.Next(Log(p, "\"more\""))));  // a try branch ends with a stop
+        Assert.Equal("ReturnOrStop", InternalName(p.Next(Log(p, "\"more\""))));  // a try branch ends with a stop
         Assert.Equal(("FullAbort", "", "System"), Abort(p.Next(more, "Error")));  // TerminateWorkflow
         Assert.Same(Log(p, "\"done\""), p.Next(more, "Out"));  // without a finally, Out leads on
         Assert.Equal(2, Count(c, "TryCatch"));
@@ -211,7 +210,7 @@ public class ControlFlowTests
         {
             Assert.Equal(["Start", "ProcessContainer", "Log", "ReturnOrStop"], c.Main.MainLine());
             var container = c.Main.Block("ProcessContainer");
-            Assert.Equal(("Prepare", "\"Prepare\""), (Display(container), Prop(container, "DiagramName")));
+            Assert.Equal(("Prepare", "\"Prepare\""), (DisplayName(container), Prop(container, "DiagramName")));
             Assert.Equal(["Prepare.process"], Files(c, "processes"));
             Assert.DoesNotContain(c.Main.Variables, v => (string)v.Attribute("Name") == "note");
         }
@@ -244,7 +243,7 @@ public class ControlFlowTests
         var c = Run("Flow_Names", 1);
         string[] names = ["Step", "step_1", "Main_", "Savev2", "FC Part", "FC Part_1"];
         var containers = Chain(c.Main).SkipLast(1).ToList();
-        Assert.Equal(names, containers.Select(Display));
+        Assert.Equal(names, containers.Select(DisplayName));
         Assert.Equal(names.Select(n => $"\"{n}\""), containers.Select(b => Prop(b, "DiagramName")));
         Assert.Equal(names.Select(n => n + ".process"), Files(c, "processes"));
         Assert.Equal("\"3\"", Value(c.Processes["processes/Main_.process"].Block("Log")));
@@ -276,7 +275,7 @@ public class ControlFlowTests
         Assert.Same(check2, p.Next(p.Next(second), "Yes"));  // Continue goes to the condition
         Assert.Same(check2, p.Next(Log(p, "$i.ToString")));
         Assert.Same(second, p.Next(check2, "Yes"));
-        Assert.Equal("ReturnOrStop", Name(p.Next(check2, "No")));
+        Assert.Equal("ReturnOrStop", InternalName(p.Next(check2, "No")));
     }
 
     [Fact]
@@ -285,7 +284,7 @@ public class ControlFlowTests
         var p = Run("Flow_SwitchMany").Main;
         var head = p.Next(p.Block("Start"));
         var more = p.Next(head, "Default");
-        Assert.All(new[] { head, more }, s => Assert.Equal(("SwitchCase", "$day"), (Name(s), Prop(s, "Statement"))));
+        Assert.All(new[] { head, more }, s => Assert.Equal(("SwitchCase", "$day"), (InternalName(s), Prop(s, "Statement"))));
         string[] Cases(XElement s) => Enumerable.Range(1, 5).Select(n => Prop(s, $"Condition{n}")).ToArray();
         Assert.Equal(["1", "2", "3", "4", "5"], Cases(head));
         Assert.Equal(["6", "7", "", "", ""], Cases(more));
@@ -307,9 +306,9 @@ public class ControlFlowTests
     public void BreakAndContinueOutsideALoopBecomeToDoBlocks()
     {
         var c = Run("Flow_LoopForms");
-        var todos = Chain(c.Main).SkipWhile(b => Name(b) != "ToDoBlock").ToList();
-        Assert.Equal(["ToDoBlock", "ToDoBlock", "ReturnOrStop"], todos.Select(Name));
-        Assert.Equal(["Break for unknow loop", "Continue for unknow loop"], todos.Take(2).Select(Display));
+        var todos = Chain(c.Main).SkipWhile(b => InternalName(b) != "ToDoBlock").ToList();
+        Assert.Equal(["ToDoBlock", "ToDoBlock", "ReturnOrStop"], todos.Select(InternalName));
+        Assert.Equal(["Break for unknow loop", "Continue for unknow loop"], todos.Take(2).Select(DisplayName));
         Assert.Equal((1, 1), (Count(c, "Break", ConvertStatusEm.Unconverted), Count(c, "Continue", ConvertStatusEm.Unconverted)));
     }
 
@@ -324,7 +323,7 @@ public class ControlFlowTests
         var caught = p.Next(tryCatch, "Error");
         Assert.Equal("$ErrorMessage", Value(caught));
         var extra = p.Next(caught);
-        Assert.Equal(("ToDoBlock", "Catch`1_2"), (Name(extra), Display(extra)));
+        Assert.Equal(("ToDoBlock", "Catch`1_2"), (InternalName(extra), DisplayName(extra)));
         Assert.Same(Log(p, "\"end\""), p.Next(extra));
         Assert.Same(Log(p, "\"end\""), p.Next(tryCatch, "Out"));
         Assert.Equal(2, p.Blocks("ReturnOrStop").Count());

@@ -111,9 +111,12 @@ public sealed class Process(XDocument document)
     public IEnumerable<XElement> Variables => Document.Root.Element("Properties").Elements();
 
     /// <summary>The blocks of that InternalName, in the order they were written.</summary>
-    public IEnumerable<XElement> Blocks(string internalName) => Items.Where(i => (string)i.Attribute("InternalName") == internalName);
+    public IEnumerable<XElement> Blocks(string internalName) => Items.Where(i => InternalName(i) == internalName);
     public XElement Block(string internalName) => Blocks(internalName).Single();
-    public IEnumerable<string> BlockNames => Items.Select(i => (string)i.Attribute("InternalName"));
+    public IEnumerable<string> BlockNames => Items.Select(InternalName);
+
+    public static string InternalName(XElement block) => (string)block?.Attribute("InternalName");
+    public static string DisplayName(XElement block) => (string)block.Attribute("DisplayName");
 
     public static string Prop(XElement block, string name) =>
         (string)block.Element("Properties").Elements().Single(p => (string)p.Attribute("Name") == name).Attribute("Value");
@@ -132,7 +135,7 @@ public sealed class Process(XDocument document)
     public IEnumerable<string> MainLine()
     {
         for (var item = Block("Start"); item is not null; item = Next(item))
-            yield return (string)item.Attribute("InternalName");
+            yield return InternalName(item);
     }
 
     public XElement ById(string id) => Items.Single(i => (string)i.Attribute("ID") == id);

@@ -8,7 +8,7 @@ public class IntegrationTests
     private static readonly string NL = Environment.NewLine;
 
     private static XElement Named(Process process, string displayName) =>
-        process.Items.Single(i => (string)i.Attribute("DisplayName") == displayName);
+        process.Items.Single(i => Process.DisplayName(i) == displayName);
 
     private static void Has(XElement block, params (string Name, string Value)[] expected) =>
         Assert.Equal(expected, expected.Select(e => (e.Name, Process.Prop(block, e.Name))));

@@ -2,6 +2,8 @@ using System.Xml.Linq;
 using Helpers;
 using UiPathCnv.Business.Sherpa;
 
+using static UiPathCnv.Business.Tests.Process;
+
 namespace UiPathCnv.Business.Tests;
 
 /// <summary>Variables and assignment, invoked workflows, unconverted activities, statistics, C# projects.</summary>
@@ -9,8 +11,6 @@ public class ProjectTests
 {
     private static readonly string NL = Environment.NewLine;
 
-    private static string Name(XElement block) => (string)block.Attribute("DisplayName");
-    private static string Kind(XElement block) => (string)block?.Attribute("InternalName");
     private static (string, string) Slot(XElement assign, int n = 1) => (Process.Prop(assign, $"Variable{n}"), Process.Prop(assign, $"Expression{n}"));
     private static Dictionary<string, (string, string)> Properties(Process process) =>
         process.Variables.ToDictionary(v => (string)v.Attribute("Name"), v => ((string)v.Attribute("Value"), (string)v.Attribute("Type")));
@@ -24,7 +24,7 @@ public class ProjectTests
         var main = conversion.Main;
         Assert.Equal(["Start", "Assign", "Assign", "Assign", "Assign", "Assign", "Assign", "ReturnOrStop"], main.MainLine());
         var assigns = main.Blocks("Assign").ToArray();
-        Assert.Equal("Add one", Name(assigns[0]));
+        Assert.Equal("Add one", DisplayName(assigns[0]));
         Assert.Equal(("$count", "$count + 1"), Slot(assigns[0]));
         Assert.Equal(("$userName", "\"Bob\""), Slot(assigns[1]));
         Assert.Equal(("$done", "$False"), Slot(assigns[2]));
@@ -101,15 +101,15 @@ public class ProjectTests
         var main = conversion.Main;
         // Next leads into a container's first child; the wrapper elements become containers of their own.
         Assert.Equal(["Start", "ToDoBlock", "CollapseContainer", "CollapseContainer", "CollapseContainer", "Log"], main.MainLine());
-        Assert.Equal($"Unknown:{NL}Ask name: InputDialog_1", Name(main.Blocks("ToDoBlock").First()));
+        Assert.Equal($"Unknown:{NL}Ask name: InputDialog_1", DisplayName(main.Blocks("ToDoBlock").First()));
         var containers = main.Blocks("CollapseContainer").ToArray();
-        Assert.Equal(["Unknown: Retry: RetryScope_1", "Unknown: RetryScope.ActivityBody", "Unknown: ActivityAction"], containers.Select(Name));
+        Assert.Equal(["Unknown: Retry: RetryScope_1", "Unknown: RetryScope.ActivityBody", "Unknown: ActivityAction"], containers.Select(DisplayName));
         Assert.All(containers, c => Assert.Null(c.Attribute("IsCollapsed")));
         Assert.Equal("\"try\"", Process.Prop(main.Blocks("Log").First(), "Value"));
         Assert.Null(main.Next(main.Blocks("Log").First()));
         // The container leaves through Out to the next block.
         var after = main.Next(containers[0], "Out");
-        Assert.Equal("CommentOut_1", Name(after).Split(' ').Last());
+        Assert.Equal("CommentOut_1", DisplayName(after).Split(' ').Last());
         Assert.Equal("InputLeft", main.SinkConnector(containers[0], after));
         Assert.Equal(1, conversion.Statistics.ByStatus[("InputDialog", ConvertStatusEm.Unconverted)]);
         Assert.Equal(1, conversion.Statistics.ByStatus[("RetryScope", ConvertStatusEm.Unconverted)]);
@@ -126,13 +126,13 @@ public class ProjectTests
         Assert.All(containers, c => Assert.Equal("true", (string)c.Attribute("IsCollapsed")));
         // A ReturnOrStop closes each of the three containers, besides the process's own.
         Assert.Equal(4, main.Blocks("ReturnOrStop").Count());
-        Assert.Equal("ReturnOrStop", Kind(main.Next(main.Blocks("Log").First())));
-        Assert.Equal("ReturnOrStop", Kind(main.Next(containers[2], "Out")));
-        Assert.Equal("Unknown: Retry: RetryScope_1", Name(containers[0]));
+        Assert.Equal("ReturnOrStop", InternalName(main.Next(main.Blocks("Log").First())));
+        Assert.Equal("ReturnOrStop", InternalName(main.Next(containers[2], "Out")));
+        Assert.Equal("Unknown: Retry: RetryScope_1", DisplayName(containers[0]));
         var toDos = main.Blocks("ToDoBlock").ToArray();
-        Assert.StartsWith($"Unknown:{NL}<ui:InputDialog DisplayName=\"Ask name\" Title=\"Name\"", Name(toDos[0]));
-        Assert.StartsWith($"CommentOut (ignored activites):{NL}<ui:CommentOut DisplayName=\"Old step\"", Name(toDos[1]));
-        Assert.Contains("Old log", Name(toDos[1]));
+        Assert.StartsWith($"Unknown:{NL}<ui:InputDialog DisplayName=\"Ask name\" Title=\"Name\"", DisplayName(toDos[0]));
+        Assert.StartsWith($"CommentOut (ignored activites):{NL}<ui:CommentOut DisplayName=\"Old step\"", DisplayName(toDos[1]));
+        Assert.Contains("Old log", DisplayName(toDos[1]));
         Assert.Same(toDos[1], main.Next(containers[0], "Out"));
     }
 
@@ -144,12 +144,12 @@ public class ProjectTests
         Assert.Empty(conversion.Errors);
         var main = conversion.Main;
         var toDo = main.Blocks("ToDoBlock").Last();
-        Assert.Equal($"CommentOut (ignored activites):{NL}Old step: CommentOut_1", Name(toDo));
+        Assert.Equal($"CommentOut (ignored activites):{NL}Old step: CommentOut_1", DisplayName(toDo));
         Assert.Equal(["Skipping Commented Out activity: CommentOut_1."], conversion.Log);
         Assert.Equal(1, conversion.Statistics.ByStatus[("CommentOut", ConvertStatusEm.Commented)]);
-        Assert.Equal(["Try", "Done"], main.Blocks("Log").Select(Name));
+        Assert.Equal(["Try", "Done"], main.Blocks("Log").Select(DisplayName));
         Assert.Equal(2, conversion.Statistics.ByStatus[("LogMessage", ConvertStatusEm.Ok)]);
-        Assert.Equal("Done", Name(main.Next(toDo)));
+        Assert.Equal("Done", DisplayName(main.Next(toDo)));
     }
 
     [Fact]
@@ -202,15 +202,15 @@ public class ProjectTests
         Assert.Equal(["message_f1", "level_f1", "sent_f1"], Properties(notify).Keys);
         // The x:String property is skipped silently; the unknown type syntax puts a ToDo of the file first.
         Assert.Equal(["Start", "ToDoBlock", "Log", "ReturnOrStop"], notify.MainLine());
-        Assert.Equal("Activity", Name(notify.Block("ToDoBlock")));
+        Assert.Equal("Activity", DisplayName(notify.Block("ToDoBlock")));
         Assert.Single(conversion.Log, l => l.EndsWith("Notify.xaml: unknow Workflow argument type syntax: scg:List(x:String)"));
         Assert.Single(conversion.Log, l => l.StartsWith("InvokeWorkflowFile_1 (") && l.EndsWith("Notify.xaml): cannot bind Workflow argument: level"));
         Assert.Single(conversion.Log, l => l.StartsWith("InvokeWorkflowFile_1 (") && l.EndsWith("Notify.xaml): cannot bind Workflow argument: sent"));
         // Only the bound In argument is assigned; no Assign follows the call.
         var call = conversion.Main.Block("ProcessContainer");
-        Assert.Equal("Assign", Kind(conversion.Main.Next(conversion.Main.Block("Start"))));
+        Assert.Equal("Assign", InternalName(conversion.Main.Next(conversion.Main.Block("Start"))));
         Assert.Equal(("$message_f1", "\"Hi \" + userName"), Slot(conversion.Main.Block("Assign")));
-        Assert.Equal("ToDoBlock", Kind(conversion.Main.Next(call)));
+        Assert.Equal("ToDoBlock", InternalName(conversion.Main.Next(call)));
     }
 
     [Fact]
@@ -230,8 +230,8 @@ public class ProjectTests
         var error = Assert.Single(conversion.Errors);
         Assert.StartsWith($"InvokeWorkflowFile_2:{NL}  System.IO.FileNotFoundException", error);
         var toDo = conversion.Main.Blocks("ToDoBlock").Single();
-        Assert.StartsWith($"InvokeWorkflowFile_2:{NL}  System.IO.FileNotFoundException", Name(toDo));
-        Assert.Equal("ReturnOrStop", Kind(conversion.Main.Next(toDo)));
+        Assert.StartsWith($"InvokeWorkflowFile_2:{NL}  System.IO.FileNotFoundException", DisplayName(toDo));
+        Assert.Equal("ReturnOrStop", InternalName(conversion.Main.Next(toDo)));
         Assert.Equal(1, conversion.Statistics.ByStatus[("InvokeWorkflowFile", ConvertStatusEm.Exception)]);
         Assert.Equal(1, conversion.Statistics.ByStatus[("InvokeWorkflowFile", ConvertStatusEm.Ok)]);
     }

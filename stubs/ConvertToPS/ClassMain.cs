@@ -39,7 +39,8 @@ public class ClassMain
 
         var comparer = isCSharp ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase;
         variables ??= [];
-        // VB names are not case-sensitive: names that differ only in case share one entry here, and the exact spelling is looked up first.
+        // VB names ignore case: names that differ only in case share one entry of 'names',
+        // so the exact spelling is looked up in 'variables' first.
         var names = new Dictionary<string, string>(comparer);
         foreach (var (key, value) in variables) names.TryAdd(key, value);
         var result = new StringBuilder();
