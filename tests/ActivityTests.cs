@@ -87,6 +87,7 @@ public class ActivityTests
         Assert.Equal([Q("Sheet1"), Q("B1"), "$cell"], Props(m.Block("SetExcelCellValue"), "Worksheet", "Cell", "Value"));
         Assert.Equal([Q("Sheet1"), Q("A1:B9"), "$dt", "False"], Props(m.Block("GetExcelRange"), "Worksheet", "Range", "Result", "HasHeaders"));
         Assert.Equal([Q("Sheet2"), Q("D1"), "$dt"], Props(m.Block("SetExcelRange"), "Worksheet", "Range", "Table"));
+        Assert.Equal("Write Range", Process.DisplayName(m.Block("SetExcelRange")));
         Assert.All(m.Blocks("SaveExcelDocument"), b => Assert.Equal(["$ExcelInstance", "r", "w"], Props(b, "ExcelInstance", "ReadPassword", "WritePassword")));
         Assert.Equal([Q("Sheet1"), Q("A1"), "$color"], Props(m.Block("GetExcelCellColor"), "Worksheet", "Cell", "BackColor"));
         Assert.Equal([Q("Sheet1"), Q("A1:B2"), "#FF0000"], Props(m.Block("SetExcelRangeColor"), "Worksheet", "Range", "BackColor"));
@@ -114,11 +115,11 @@ public class ActivityTests
         var m = c.Main;
 
         Assert.Empty(c.Errors);
-        Assert.Equal(["Start", "Log", "Log", "MessageBox", "Delay", "Delay", "Delay", "ReturnOrStop"], m.MainLine());
+        Assert.Equal(["Start", "Log", "Log", "MessageBox", "MessageBox", "Delay", "Delay", "Delay", "ReturnOrStop"], m.MainLine());
         var logs = m.Blocks("Log").ToList();
         Assert.Equal(["Warn", "\"Hi \" + $name"], Props(logs[0], "Level", "Value"));
         Assert.Equal(["Debug", Q("Done")], Props(logs[1], "Level", "Value"));
-        Assert.Equal(["$name", Q("Note"), "OKCancel"], Props(m.Block("MessageBox"), "Message", "Title", "Buttons"));
+        Assert.Equal([["$name", Q("Note"), "OKCancel"], ["$name", "", ""]], m.Blocks("MessageBox").Select(b => Props(b, "Message", "Title", "Buttons")));
         Assert.Equal([["5", "Seconds"], ["250", "Milliseconds"], ["TimeSpan.FromSeconds($secs)", "TimeSpan"]], m.Blocks("Delay").Select(d => Props(d, "Time", "Units")));
         Assert.Empty(c.Log);
     }
@@ -193,6 +194,8 @@ public class ActivityTests
         Assert.Equal(["1", "1", "2", "2", "2", "2", "1", "1", "1"],
             m.Items.Skip(1).SkipLast(1).Select(b => Process.Prop(b, "ExcelWorkbookInstance")["$ExcelWorkbook".Length..]));
         Assert.Equal(["$book", Q(@"C:\inner.xlsx")], m.Blocks("OpenExcelDocument").Select(b => Process.Prop(b, "Path")));
+        // "{x:Null}" passwords are no passwords.
+        Assert.All(new[] { m.Blocks("OpenExcelDocument").Last(), m.Block("SaveExcelDocument") }, b => Assert.Equal(["", ""], Props(b, "ReadPassword", "WritePassword")));
         Assert.Equal(["$cell", "$cell"], Props(m.Block("GetExcelCellValue"), "Cell", "Result"));
         Assert.Equal(["$cell", Q("done")], m.Blocks("SetExcelCellValue").Select(b => Process.Prop(b, "Value")));
         Assert.Equal("#90EE90", Process.Prop(m.Block("SetExcelRangeColor"), "BackColor"));

@@ -51,7 +51,7 @@ public class ControlFlowTests
         Assert.Same(Log(p, "\"two\""), p.Next(elseIf, "Yes"));
         Assert.Same(Log(p, "\"many\""), p.Next(elseIf, "No"));
 
-        var @switch = p.Block("SwitchCase");
+        var @switch = p.Blocks("SwitchCase").First();
         Assert.All(new[] { "\"one\"", "\"two\"", "\"many\"" }, tail => Assert.Same(@switch, p.Next(Log(p, tail))));
         Assert.Equal(("By mode", "$mode", "a", "b", ""), (DisplayName(@switch), Prop(@switch, "Statement"),
             Prop(@switch, "Condition1"), Prop(@switch, "Condition2"), Prop(@switch, "Condition3")));
@@ -60,8 +60,11 @@ public class ControlFlowTests
         Assert.Same(Log(p, "\"is b\""), p.Next(@switch, "Yes2"));
         Assert.Same(Log(p, "\"other\""), p.Next(@switch, "Default"));
         Assert.All(new[] { "\"is a\"", "\"is b\"", "\"other\"" }, tail => Assert.Same(Log(p, "\"done\""), p.Next(Log(p, tail))));
-        Assert.Equal("ReturnOrStop", InternalName(p.Next(Log(p, "\"done\""))));
-        Assert.All(new[] { "If", "IfElseIf", "Switch" }, a => Assert.Equal(1, Count(c, a)));
+        // The expression attribute is read, an empty case gets no slot, and without a default it leads on.
+        var byAttribute = p.Next(Log(p, "\"done\""));
+        Assert.Equal(("$mode", "x", ""), (Prop(byAttribute, "Statement"), Prop(byAttribute, "Condition1"), Prop(byAttribute, "Condition2")));
+        Assert.All(new[] { p.Next(byAttribute, "Default"), p.Next(Log(p, "\"is x\"")) }, n => Assert.Same(Log(p, "\"end\""), n));
+        Assert.Equal((1, 1, 2), (Count(c, "If"), Count(c, "IfElseIf"), Count(c, "Switch")));
     }
 
     [Fact]
@@ -117,8 +120,14 @@ public class ControlFlowTests
 
         Assert.Equal(["FC Report.process"], Files(c, "processes"));
         var nested = c.Processes["processes/FC Report.process"];
-        Assert.Equal(["Start", "Log", "Log", "ReturnOrStop"], nested.MainLine());
-        Assert.Equal(["$count.ToString", "\"end\""], Chain(nested).SkipLast(1).Select(Value));
+        Assert.Equal(["Start", "Log", "IfCondition"], nested.MainLine());
+        var check = If(nested, "$lines > $count");  // a condition element's ExpressionText
+        var (end, flowSwitch) = (nested.Next(check, "Yes"), nested.Next(Log(nested, "\"end\"")));
+        Assert.Equal(("\"end\"", "ToDoBlock"), (Value(end), InternalName(flowSwitch)));
+        Assert.All(new[] { nested.Next(flowSwitch), nested.Next(check, "No") }, n => Assert.Equal("ReturnOrStop", InternalName(n)));
+        Assert.DoesNotContain(c.Log, l => l.StartsWith("Removed invalid connection"));
+        Assert.Equal(["lines"], nested.Variables.Select(v => (string)v.Attribute("Name")));  // not a property of Main
+        Assert.Equal(["count"], p.Variables.Select(v => (string)v.Attribute("Name")));
         Assert.Equal(2, Count(c, "Flowchart"));
     }
 
@@ -275,7 +284,14 @@ public class ControlFlowTests
         Assert.Same(check2, p.Next(p.Next(second), "Yes"));  // Continue goes to the condition
         Assert.Same(check2, p.Next(Log(p, "$i.ToString")));
         Assert.Same(second, p.Next(check2, "Yes"));
-        Assert.Equal("ReturnOrStop", InternalName(p.Next(check2, "No")));
+
+        // The third ends in If-Then-Break: the If's No goes to the condition, the Break and the condition's No leave.
+        var third = p.Next(check2, "No");
+        Assert.Equal("$i * 2", Value(third));
+        var check3 = If(p, "$i < 10");
+        Assert.Same(check3, p.Next(If(p, "$i = 7"), "No"));
+        Assert.Same(third, p.Next(check3, "Yes"));
+        Assert.All(new[] { p.Next(If(p, "$i = 7"), "Yes"), p.Next(check3, "No") }, n => Assert.Equal("ReturnOrStop", InternalName(n)));
     }
 
     [Fact]
@@ -292,6 +308,8 @@ public class ControlFlowTests
         Assert.Equal(["\"6\"", "\"7\""], new[] { "Yes1", "Yes2" }.Select(y => Value(p.Next(more, y))));
         Assert.Null(p.Next(more, "Yes3"));
         Assert.Equal("\"none\"", Value(p.Next(more, "Default")));
+        var last = p.Next(Log(p, "\"none\""));
+        Assert.Equal(("Last", "ReturnOrStop"), (DisplayName(last), InternalName(p.Next(last, "Default"))));  // a last switch's empty default stops
     }
 
     [Fact]

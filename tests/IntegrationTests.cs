@@ -118,8 +118,8 @@ public class IntegrationTests
         Assert.Empty(conversion.Errors);
         Assert.Equal(["Start", "OrchCreateTask", "OrchCreateTask", "OrchGetLastTask", "OrchSetTaskStatus", "OrchGetTextAsset",
             "OrchGetCredentialsAsset", "OrchIsNeedStop", "OrchAddLogFields", "OrchRemoveLogFields", "ReturnOrStop"], main.BlockNames);
-        Has(Named(main, "Add Order"), ("Name", "\"Orders\""), ("Parameters", $"@{{{NL}\"Id\" = $id{NL}\"Note\" = \"fast\"{NL}}}{NL}"), ("Priority", "High"));
-        Has(Named(main, "Start Transaction"), ("Name", "$queue"), ("Parameters", $"@{{{NL}\"Id\" = $id{NL}}}{NL}"));
+        Has(Named(main, "Add Order"), ("Name", "\"Orders\""), ("Parameters", $"@{{{NL}\"Id\" = $id{NL}\"Note\" = \"fast\"{NL}\"Kind\" = \"rush\"{NL}}}{NL}"), ("Priority", "High"));
+        Has(Named(main, "Start Transaction"), ("Name", "$queue"), ("Parameters", $"@{{{NL}\"Id\" = $id{NL}\"Kind\" = \"rush\"{NL}}}{NL}"));
         Has(main.Block("OrchGetLastTask"), ("TaskObject", "$item"));
         Has(main.Block("OrchSetTaskStatus"), ("Status", "Failed (Business)"), ("Comment", "\"Bad data\""));
         Has(main.Block("OrchGetTextAsset"), ("Result", "$url"));
@@ -128,8 +128,8 @@ public class IntegrationTests
         Has(stop, ("Result", "$stop"));
         Assert.Same(main.Block("OrchAddLogFields"), main.Next(stop, "Yes"));
         Assert.Same(main.Block("OrchAddLogFields"), main.Next(stop, "No"));
-        Has(main.Block("OrchAddLogFields"), ("Fields", $"@{{{NL}\"Order\" = $id{NL}\"Step\" = 2{NL}}}{NL}"));
-        Has(main.Block("OrchRemoveLogFields"), ("Fields", "\"Order\", $id"));
+        Has(main.Block("OrchAddLogFields"), ("Fields", $"@{{{NL}\"Order\" = $id{NL}\"Step\" = 2{NL}\"Source\" = \"robot\"{NL}}}{NL}"));
+        Has(main.Block("OrchRemoveLogFields"), ("Fields", "\"Order\", $id, \"Source\""));
         const string asset = "Asset GUID value should be manually changed: use Asset GUID instead of Asset name";
         Assert.Equal([Manual("AddQueueItem_1"), Manual("AddTransactionItem_1"), Manual("GetQueueItem_1"), Manual("SetTransactionStatus_1"),
             Manual("GetRobotAsset_1", asset + " (\"ApiUrl\")!"), Manual("GetRobotCredential_1", asset + " ($queue)!")], conversion.Log);
@@ -149,6 +149,7 @@ public class IntegrationTests
 
         Assert.Empty(conversion.Errors);
         Assert.Equal(expected, expected.Keys.ToDictionary(k => k, k => Process.Prop(Named(conversion.Main, k), "ProcessID")));
+        Assert.Equal("$ProcessID1", Process.Prop(Named(conversion.Main, "Max outer"), "Process"));  // the window's own application
     }
 
     [Fact]

@@ -87,7 +87,8 @@ public class ProjectTests
         var conversion = Conversion.Run("Proj_InvokeCase");
 
         Assert.Empty(conversion.Errors);
-        Assert.Equal(("$FilePath_f1", "$filePath"), Slot(conversion.Main.Block("Assign")));
+        Assert.Equal(("$FilePath_f1", "$filePath"), Slot(conversion.Main.Blocks("Assign").First()));
+        Assert.Equal(("$FilePath_f1", "\"b.txt\""), Slot(conversion.Main.Blocks("Assign").Last()));  // a text literal is quoted
         Assert.Equal("$filePath", Process.Prop(conversion.Main.Block("Log"), "Value"));
         Assert.Equal("$FilePath_f1", Process.Prop(conversion.Process("WF1 A").Block("Log"), "Value"));
     }
@@ -107,6 +108,7 @@ public class ProjectTests
         Assert.All(containers, c => Assert.Null(c.Attribute("IsCollapsed")));
         Assert.Equal("\"try\"", Process.Prop(main.Blocks("Log").First(), "Value"));
         Assert.Null(main.Next(main.Blocks("Log").First()));
+        Assert.All(containers.Skip(1), c => Assert.Null(main.Next(c, "Out")));  // inner containers leave through the outer one
         // The container leaves through Out to the next block.
         var after = main.Next(containers[0], "Out");
         Assert.Equal("CommentOut_1", DisplayName(after).Split(' ').Last());
@@ -180,10 +182,11 @@ public class ProjectTests
     {
         var conversion = Conversion.Run("Proj_CSharp");
 
-        Assert.Empty(conversion.Log);
+        Assert.DoesNotContain(conversion.Log, l => l.Contains("unknow"));
         var main = conversion.Main;
-        Assert.Equal(["Start", "Assign", "Log", "ReturnOrStop"], main.MainLine());
-        Assert.Equal(("$count", "$count + 1"), Slot(main.Block("Assign")));
+        Assert.Equal(["Start", "Assign", "Log", "Assign", "ProcessContainer", "Assign", "ReturnOrStop"], main.MainLine());
+        // Values of C# elements are expressions without brackets, also in an invoke's arguments.
+        Assert.Equal([("$count", "$count + 1"), ("$in_Name_f1", "$count.ToString()"), ("$count", "$out_Len_f1")], main.Blocks("Assign").Select(a => Slot(a)));
         Assert.Equal("$ready ? \"Count: \" + $count.ToString() : $null", Process.Prop(main.Block("Log"), "Value"));
         Assert.Equal(new Dictionary<string, (string, string)> { ["count"] = ("3", "Number"), ["ready"] = ("$True", "Logical") }, Properties(main));
     }

@@ -40,10 +40,10 @@ namespace UiPathCnv.Business.ConvertRules
             {
                 var key = argument.GetAttribute("Key");
                 var (lType, lObject, isConst) = convertValue(argument, contex, options.ParentResult);
-                // Each field goes on its own line. Only constant Text values are quoted, so Level
-                // "Error" gives "Level" = "Error", while expressions go in raw. Keys are not
+                // Each field goes on its own line, its value as convertValue gives it (a constant
+                // Text already quoted), so Level "Error" gives "Level" = "Error". Keys are not
                 // escaped.
-                sb.AppendLine($"\"{key}\" = {((isConst && lType.Name == "Text") ? $"\"{lObject}\"" : lObject.ToString())}");
+                sb.AppendLine($"\"{key}\" = {lObject}");
             }
             sb.AppendLine("}");
             // An empty field list still produces the two-line literal @{ and }.

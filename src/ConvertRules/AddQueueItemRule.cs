@@ -58,9 +58,9 @@ namespace UiPathCnv.Business.ConvertRules
             {
                 var key = argument.GetAttribute("Key");
                 var (lType, lObject, isConst) = convertValue(argument, contex, options.ParentResult);
-                // Constant Text values are quoted and all other values are emitted as converted
-                // expressions, giving lines like "PersonId" = ArgPerson.
-                sb.AppendLine($"\"{key}\" = {((isConst && lType.Name == "Text") ? $"\"{lObject}\"" : lObject.ToString())}");
+                // Values are emitted as convertValue gives them (a constant Text already quoted),
+                // giving lines like "PersonId" = ArgPerson.
+                sb.AppendLine($"\"{key}\" = {lObject}");
             }
             sb.AppendLine("}");
             designerParent.Content.Properties["Parameters"].Value = sb.ToString();

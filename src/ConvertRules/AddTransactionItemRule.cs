@@ -50,9 +50,9 @@ namespace UiPathCnv.Business.ConvertRules
             {
                 var key = argument.GetAttribute("Key");
                 var (lType, lObject, isConst) = convertValue(argument, contex, options.ParentResult);
-                // Quoting rule: only constant Text values get quotes, and keys are emitted
-                // unescaped.
-                sb.AppendLine($"\"{key}\" = {((isConst && lType.Name == "Text") ? $"\"{lObject}\"" : lObject.ToString())}");
+                // Values are emitted as convertValue gives them (a constant Text already quoted),
+                // and keys are emitted unescaped.
+                sb.AppendLine($"\"{key}\" = {lObject}");
             }
             sb.AppendLine("}");
             // With no items, the value is just @{ and } on separate lines.

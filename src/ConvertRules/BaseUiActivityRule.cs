@@ -36,7 +36,7 @@ namespace UiPathCnv.Business.ConvertRules
     protected string _getProcessIdOrNull(in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult, in string windowAttrName = null)
     {
       string contextSpecificWindow = null;
-      string windowAttrValue = getAttributeOrInArgumentOrNull(windowAttrName ?? ("UseWindow"), xBlock, contex, parentResult).Expression;
+      string windowAttrValue = getAttributeOrInArgumentOrNull(windowAttrName ?? ("UseWindow"), xBlock, contex, parentResult, false).Expression;
       if (windowAttrValue != null)
       {
         DesignerItem openApp = OpenApplicationRule.GetOpenLaunchAppByWindowOrNull(parentResult, windowAttrValue);

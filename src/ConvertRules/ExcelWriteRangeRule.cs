@@ -42,6 +42,7 @@ internal class ExcelWriteRangeRule : Rule<ExcelWriteRangeRule>
             Parent = options.ParentResult,
         };
 
+        _setDisplayName(result, xBlock);
         return result;
     }
 

@@ -21,7 +21,7 @@ namespace UiPathCnv.Business.ConvertRules
         /// Flowchartの起動ノードの変換結果
         /// <para>一回以上の代入後, <i>getterは<b>Not</b> null</i>(<see cref="NullReferenceException"/>)</para>
         /// </summary>
-        public FlowChildResult StartStep { get => startStep!; init => startStep = value; }
+        public FlowChildResult StartStep { get => startStep!; set => startStep = value; }
 
 
         IEnumerable<FlowChildResult>? flowchildren = null;

@@ -31,8 +31,9 @@ namespace UiPathCnv.Business.ConvertRules
                 return alreadyConverted;
 
             // Anything other than FlowStep or FlowDecision becomes a to-do placeholder so the
-            // graph still has a node at that reference.
-            return xBlock.ActivityName switch
+            // graph still has a node at that reference. Steps and decisions register themselves,
+            // and the placeholder is registered here.
+            var flowChild = xBlock.ActivityName switch
             {
                 "FlowStep" => _convertFlowStep(xFlowchart, xBlock, contex, in allSteps, in options),
                 "FlowDecision" => _convertFlowDecision(xFlowchart, in xBlock, contex, in allSteps, in options),
@@ -44,6 +45,11 @@ namespace UiPathCnv.Business.ConvertRules
                     IdRef = xBlock.IdRef
                 }
             };
+            if (xBlock.ActivityName is not ("FlowStep" or "FlowDecision"))
+            {
+                allSteps.Add(flowChild);
+            }
+            return flowChild;
         }
 
         private FlowChildResult _convertFlowStep(XBlock xFlowchart, XBlock xFlowStep, ConvertContext contex,
@@ -164,9 +170,12 @@ namespace UiPathCnv.Business.ConvertRules
             if (xCondition is null)
             {
                 // Without a Condition attribute the expression sits in a FlowDecision.Condition
-                // child, inside the element for the current expression language.
-                xCondition = xBlock.FindInChildren("FlowDecision.Condition").DeepFindInChildren(contex.LangValue)
-                    .Element.InnerXml();
+                // child, inside the element for the current expression language: its inner XML or,
+                // if that is blank, its ExpressionText.
+                var xLangCondition = xBlock.FindInChildren("FlowDecision.Condition").DeepFindInChildren(contex.LangValue);
+                xCondition = xLangCondition.Element.InnerXml();
+                if (string.IsNullOrWhiteSpace(xCondition))
+                    xCondition = xLangCondition.GetAttribute("ExpressionText");
             }
             // Decoded before the brackets are removed, so escaped entities in the attribute form
             // are turned back into their characters first.
@@ -221,7 +230,8 @@ namespace UiPathCnv.Business.ConvertRules
             var root = new FlowchartResult
             {
                 Parent = newOption.ParentResult,
-                IdRef = xBlock.IdRef
+                IdRef = xBlock.IdRef,
+                Steps = steps
             };
             var xVaribles = _convertVariblesDeclaration(xBlock, contex, root);
             var xStartNode = xBlock.DeepFindInChildren(x => x.Name == startNodeReference);
@@ -231,8 +241,8 @@ namespace UiPathCnv.Business.ConvertRules
             newOption = newOption with { ParentResult = root };
             var startStep = _convertFlowChild(xBlock, xStartNode, contex, steps, in newOption);
             // Only steps reachable from the start node are converted; a step no chain leads to is
-            // not in Steps.
-            root = root with { StartStep = startStep, Steps = steps };
+            // not in Steps. The root is set in place, as its variables and steps hang under it.
+            root.StartStep = startStep;
 
             // A top-level flowchart, one without a usable name, or one whose continue or break has
             // not been handled stays inline as the bare root.

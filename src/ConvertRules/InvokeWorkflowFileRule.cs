@@ -208,6 +208,8 @@ internal class InvokeWorkflowFileRule : Rule<InvokeWorkflowFileRule>
                 if (theValue != null)
                 {
                     (theValueToUse, isExpression) = theValue.UnwrapSqureBrakets();
+                    // What the language element holds is an expression, with or without brackets.
+                    isExpression |= xArg.FindInChildren(direction != ArgumentDirectionEm.InArgument ? contex.LangReference : contex.LangValue) is not null;
                     if (isExpression) //if 'theValue' is not expression there is no need to do anything
                     {
                         theValueToUse = convertExpression(theValueToUse, contex, options.ParentResult);
@@ -268,6 +270,11 @@ internal class InvokeWorkflowFileRule : Rule<InvokeWorkflowFileRule>
                 if (theCallArg.Value != null)
                 {
                     rhs = theCallArg.IsExpression ? convertExpression(theCallArg.Value, contex, workflowResult) : theCallArg.Value;
+                    // A text literal is quoted, as RuleBase.convertValue quotes it.
+                    if (!theCallArg.IsExpression && theCallArg.Type.Name == "Text")
+                    {
+                        rhs = rhs.WrapWithQuotes();
+                    }
                 }
                 // For outputs the sides swap, so the caller's target receives the workflow
                 // variable.

@@ -34,15 +34,19 @@ namespace UiPathCnv.Business.ConvertRules
 
             //caption
             var caption = xBlock.GetAttribute("Caption");
-            // Caption is read only as an attribute, and a blank caption leaves Title at its
-            // default.
-            if (!string.IsNullOrWhiteSpace(caption))
+            // Caption is read only as an attribute, and a blank or "{x:Null}" caption leaves Title
+            // at its default.
+            if (!string.IsNullOrWhiteSpace(caption) && caption != "{x:Null}")
             {
                 designerParent.Content.Properties["Title"].Value = $"\"{caption}\"";
             }
 
             //Buttons
-            designerParent.Content.Properties["Buttons"].Value = xBlock.GetAttribute("Buttons");
+            var buttons = xBlock.GetAttribute("Buttons");
+            if (buttons != "{x:Null}")
+            {
+                designerParent.Content.Properties["Buttons"].Value = buttons;
+            }
 
             var operationConvertResult = new RuleConvertResult()
             {

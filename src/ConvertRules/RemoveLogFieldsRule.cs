@@ -24,9 +24,9 @@ namespace UiPathCnv.Business.ConvertRules
         // Every listed field must convert to a Text value; anything else fails this check instead
         // of producing a mixed list.
         Should.True(() => type.Name == "Text");
-        // Example: fields a and b become "a, b", with expression values wrapped in quotes and the
-        // rest kept as they are.
-        fields.Add(isValueExpression ? ("\"" + value + "\"") : value.ToString());
+        // Example: fields a and b become "a", "b", each value as convertValue gives it (a
+        // constant already quoted).
+        fields.Add(value.ToString());
       }
       designerItem.Content.Properties["Fields"].Value = string.Join(", ", fields);
       RuleConvertResult ruleConvertResult = new RuleConvertResult

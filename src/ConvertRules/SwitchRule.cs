@@ -46,6 +46,11 @@ namespace UiPathCnv.Business.ConvertRules
                 var childKey = xChild.GetAttribute("Key");
                 var rule = RuleBase.FindRule(xChild);
                 var chRes = rule.Convert(xChild, contex, options with { ParentResult = result, ParentRule = this });
+                // A case that converts to nothing gets no slot, as AddToCase would drop it.
+                if (chRes is EmptyConvertResult)
+                {
+                    continue;
+                }
                 // The head block holds at most five cases, in properties Condition1 to Condition5.
                 // Later cases are set aside for nested blocks, and their keys must be unique.
                 if (result.AllCasesKeys.Count() < 5)
@@ -57,6 +62,12 @@ namespace UiPathCnv.Business.ConvertRules
 
                 Should.False(() => extraCasesDic.ContainsKey(childKey));
                 extraCasesDic[childKey] = chRes;
+            }
+
+            // Without a Switch.Expression child the expression is the Expression attribute.
+            if (string.IsNullOrWhiteSpace(result.HeadItem.Content.Properties["Statement"].Value))
+            {
+                result.HeadItem.Content.Properties["Statement"].Value = _getAttributeValue("Expression", xBlock, contex, options.ParentResult).Expression;
             }
 
             if (extraCasesDic.Count == 0)

@@ -15,7 +15,7 @@ namespace UiPathCnv.Business.ConvertRules
     /// Both groups are greedy, so with nested parentheses the message runs up to the last closing
     /// bracket.
     /// </summary>
-    private static readonly Regex exceptionRegex = new Regex("new\\s+(?<type>.+)\\s*\\(\\s*(?<message>.+)\\s*\\)", RegexOptions.Compiled);
+    private static readonly Regex exceptionRegex = new Regex("new\\s+(?<type>.+)\\s*\\(\\s*(?<message>.+)\\s*\\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
     protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options)
     {
       _checkIsRuleMatched(in xBlock);

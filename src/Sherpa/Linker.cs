@@ -85,8 +85,8 @@ public class Linker : Root.FriendToLinker, ILinker {
         break;
       }
       case SwitchConvertResult switchResult: {
-        // Each case tail joins next. The default tail joins only when default has items, and an
-        // empty default is left open for linkFreeItemsToStop.
+        // Each case tail joins next, and so does the default tail, or the head's "Default" when
+        // the default is empty.
         foreach (string key in switchResult.AllCasesKeys) {
           var keyRes = switchResult[key];
           linkNextTo(keyRes.Last(), in next, in connections);
@@ -94,6 +94,8 @@ public class Linker : Root.FriendToLinker, ILinker {
 
         if (switchResult.Results.Count() > 0) {
           linkNextTo(switchResult.Results.Last(), in next, in connections);
+        } else {
+          connections.Add(switchResult.HeadItem.To(in next, "Default", "Input"));
         }
 
         break;
@@ -400,6 +402,13 @@ public class Linker : Root.FriendToLinker, ILinker {
 
           break;
         }
+        case SwitchConvertResult: {
+          if (connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Default") is null) {
+            connections.Add(item.To(stop, "Default", "Input"));
+          }
+
+          break;
+        }
         case ForConvertResult: {
           if (connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Next") is null) {
             connections.Add(item.To(stop, "Next", "Input"));
@@ -422,6 +431,11 @@ public class Linker : Root.FriendToLinker, ILinker {
           break;
         }
         case ToDoConvertResult toDo: {
+          // As in the default case, children of a collapse container leave through its "Out".
+          if (r.Parent is ToDoConvertResult parentContainer && parentContainer.HeadItem.Content.InternalName == "CollapseContainer") {
+            break;
+          }
+
           if (item.Content.InternalName == "CollapseContainer") {
             bool hasOut = connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Out") is not null;
             if (!hasOut) {
@@ -509,10 +523,10 @@ public class Linker : Root.FriendToLinker, ILinker {
           var yesResult = ifResult.Results.LastOrDefault();
           var noResult = ifResult.Else.LastOrDefault();
 
-          // Single throws when a branch tail has no edge back to the loop head, or has more than
-          // one. The catch below turns that into a log entry.
-          Connection? yesIterationConection = yesResult is null ? null : connectionsList.Single(c => c.SourceID == yesResult.HeadItem.ID && c.SinkID == doWhileItem.ID);
-          Connection? noIterationConection = noResult is null ? null : connectionsList.Single(c => c.SourceID == noResult.HeadItem.ID && c.SinkID == doWhileItem.ID);
+          // A branch tail with no edge back to the loop head (a break leaves the loop) gives a null
+          // too. More than one edge throws, and the catch below turns that into a log entry.
+          Connection? yesIterationConection = yesResult is null ? null : connectionsList.SingleOrDefault(c => c.SourceID == yesResult.HeadItem.ID && c.SinkID == doWhileItem.ID);
+          Connection? noIterationConection = noResult is null ? null : connectionsList.SingleOrDefault(c => c.SourceID == noResult.HeadItem.ID && c.SinkID == doWhileItem.ID);
 
           designerItems.Remove(doWhileItem);
           designerItems.Add(ifConvertItem);

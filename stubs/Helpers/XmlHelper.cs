@@ -19,6 +19,6 @@ public static class XmlHelper
     /// <summary>The element's full XML text, indented.</summary>
     public static string OuterXml(this XElement element) => element.ToString();
 
-    /// <summary><see cref="string.IsNullOrEmpty"/>: whitespace is not empty.</summary>
-    public static bool IsNullOrEmpty(in string value) => string.IsNullOrEmpty(value);
+    /// <summary><see cref="string.IsNullOrEmpty"/>, with the XAML null markup "{x:Null}" taken as null; whitespace is not empty.</summary>
+    public static bool IsNullOrEmpty(in string value) => string.IsNullOrEmpty(value) || value == "{x:Null}";
 }
