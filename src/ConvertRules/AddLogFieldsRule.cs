@@ -39,7 +39,7 @@ namespace UiPathCnv.Business.ConvertRules
             foreach (var argument in arguments)
             {
                 var key = argument.GetAttribute("Key");
-                var (lType, lObject, isConst) = convertValue(argument, contex, options.ParentResult);
+                var (_, lObject, _) = convertValue(argument, contex, options.ParentResult);
                 // Each field goes on its own line, its value as convertValue gives it (a constant
                 // Text already quoted), so Level "Error" gives "Level" = "Error". Keys are not
                 // escaped.

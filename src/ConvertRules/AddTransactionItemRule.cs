@@ -49,7 +49,7 @@ namespace UiPathCnv.Business.ConvertRules
             foreach (var argument in arguments)
             {
                 var key = argument.GetAttribute("Key");
-                var (lType, lObject, isConst) = convertValue(argument, contex, options.ParentResult);
+                var (_, lObject, _) = convertValue(argument, contex, options.ParentResult);
                 // Values are emitted as convertValue gives them (a constant Text already quoted),
                 // and keys are emitted unescaped.
                 sb.AppendLine($"\"{key}\" = {lObject}");

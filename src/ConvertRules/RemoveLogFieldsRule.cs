@@ -20,7 +20,7 @@ namespace UiPathCnv.Business.ConvertRules
       List<string> fields = new List<string>();
       foreach (XBlock x in arguments)
       {
-        (DiagramProperty.TypeInfo type, object value, bool isValueExpression) = convertValue(in x, contex, options.ParentResult);
+        (DiagramProperty.TypeInfo type, object value, _) = convertValue(in x, contex, options.ParentResult);
         // Every listed field must convert to a Text value; anything else fails this check instead
         // of producing a mixed list.
         Should.True(() => type.Name == "Text");
