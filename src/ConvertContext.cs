@@ -177,8 +177,8 @@ public class ConvertContext
         if (validFileName == "Main") validFileName += "_"; 
 
 
-        // Case-insensitive, so "Report" then "report" yields "report_1". Renamed results are not
-        // registered as keys themselves.
+        // Case-insensitive, so "Report" then "report" yields "report_1". Renamed results are
+        // registered as keys too, and a number already taken is skipped.
         var existProcessName = _processesNamesDic.Keys.FirstOrDefault(k => string.Compare(k, validFileName, true) == 0);
         if(existProcessName != null)
         {
@@ -186,8 +186,11 @@ public class ConvertContext
             // unchanged.
             if (isRenameForDuplicate)
             {
-                int nextProcessNumber = ++_processesNamesDic[existProcessName];
-                return $"{validFileName}_{nextProcessNumber}";
+                string newProcessName;
+                do newProcessName = $"{validFileName}_{++_processesNamesDic[existProcessName]}";
+                while (_processesNamesDic.Keys.Any(k => string.Compare(k, newProcessName, true) == 0));
+                _processesNamesDic.Add(newProcessName, 0);
+                return newProcessName;
             }
         }
         else

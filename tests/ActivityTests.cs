@@ -79,17 +79,17 @@ public class ActivityTests
 
         Assert.Empty(c.Errors);
         Assert.Equal(["Start", "OpenExcelDocument", "GetExcelCellValue", "SetExcelCellValue", "GetExcelRange", "SetExcelRange", "SaveExcelDocument",
-            "GetExcelCellColor", "SetExcelRangeColor", "SaveExcelDocument", "CloseExcelDocument", "ReturnOrStop"], m.MainLine());
+            "GetExcelCellColor", "GetExcelCellColor", "SetExcelRangeColor", "SaveExcelDocument", "CloseExcelDocument", "ReturnOrStop"], m.MainLine());
         Assert.All(m.Items.Skip(1).SkipLast(1), b => Assert.Equal("$ExcelWorkbook1", Process.Prop(b, "ExcelWorkbookInstance")));
         Assert.Equal([Q(@"C:\book.xlsx"), "True", "False", "True", "r", "w"],
             Props(m.Block("OpenExcelDocument"), "Path", "UseCOM", "ReadOnly", "Visible", "ReadPassword", "WritePassword"));
         Assert.Equal([Q("Sheet1"), Q("A1"), "$cell"], Props(m.Block("GetExcelCellValue"), "Worksheet", "Cell", "Result"));
         Assert.Equal([Q("Sheet1"), Q("B1"), "$cell"], Props(m.Block("SetExcelCellValue"), "Worksheet", "Cell", "Value"));
-        Assert.Equal([Q("Sheet1"), Q("A1:B9"), "$dt", "False"], Props(m.Block("GetExcelRange"), "Worksheet", "Range", "Result", "HasHeaders"));
+        Assert.Equal([Q("Sheet1"), Q("A1:B9"), "$dt", "True"], Props(m.Block("GetExcelRange"), "Worksheet", "Range", "Result", "HasHeaders"));
         Assert.Equal([Q("Sheet2"), Q("D1"), "$dt"], Props(m.Block("SetExcelRange"), "Worksheet", "Range", "Table"));
         Assert.Equal("Write Range", Process.DisplayName(m.Block("SetExcelRange")));
         Assert.All(m.Blocks("SaveExcelDocument"), b => Assert.Equal(["$ExcelInstance", "r", "w"], Props(b, "ExcelInstance", "ReadPassword", "WritePassword")));
-        Assert.Equal([Q("Sheet1"), Q("A1"), "$color"], Props(m.Block("GetExcelCellColor"), "Worksheet", "Cell", "BackColor"));
+        Assert.Equal([[Q("Sheet1"), Q("A1"), "$color"], [Q("Sheet1"), "$cell", "$color"]], m.Blocks("GetExcelCellColor").Select(b => Props(b, "Worksheet", "Cell", "BackColor")));
         Assert.Equal([Q("Sheet1"), Q("A1:B2"), "#FF0000"], Props(m.Block("SetExcelRangeColor"), "Worksheet", "Range", "BackColor"));
         Assert.Equal("$ExcelInstance", Process.Prop(m.Block("CloseExcelDocument"), "ExcelInstance"));
     }
@@ -119,7 +119,7 @@ public class ActivityTests
         var logs = m.Blocks("Log").ToList();
         Assert.Equal(["Warn", "\"Hi \" + $name"], Props(logs[0], "Level", "Value"));
         Assert.Equal(["Debug", Q("Done")], Props(logs[1], "Level", "Value"));
-        Assert.Equal([["$name", Q("Note"), "OKCancel"], ["$name", "", ""]], m.Blocks("MessageBox").Select(b => Props(b, "Message", "Title", "Buttons")));
+        Assert.Equal([["$name", Q("Note"), "OKCancel"], [Q("Say \"\"hi\"\""), "", ""]], m.Blocks("MessageBox").Select(b => Props(b, "Message", "Title", "Buttons")));
         Assert.Equal([["5", "Seconds"], ["250", "Milliseconds"], ["TimeSpan.FromSeconds($secs)", "TimeSpan"]], m.Blocks("Delay").Select(d => Props(d, "Time", "Units")));
         Assert.Empty(c.Log);
     }
@@ -240,7 +240,7 @@ public class ActivityTests
         Assert.Empty(c.Errors);
         Assert.Empty(c.Log);
         Assert.Equal(["Trace", "$n < 3 && $n > 0"], Props(m.Block("Log"), "Level", "Value"));
-        Assert.Equal(["TimeSpan.FromMilliseconds($n)", "Milliseconds"], Props(m.Block("Delay"), "Time", "Units"));
+        Assert.Equal(["TimeSpan.FromMilliseconds($n)", "TimeSpan"], Props(m.Block("Delay"), "Time", "Units"));
         Assert.Equal([Q("SELECT * FROM t"), "$dt"], Props(m.Block("DatabaseSelectQuery"), "QueryString", "Result"));
         Assert.Equal("$n > 1 ? \"many\" : \"one\"", Process.Prop(m.Block("SetExcelCellValue"), "Value"));
     }

@@ -115,7 +115,11 @@ public class ControlFlowTests
         Assert.Same(Log(p, "$count + 1"), p.Next(decision, "Yes"));
         var report = p.Next(decision, "No");
         Assert.Equal(("ProcessContainer", "FC Report", "\"FC Report\""), (InternalName(report), DisplayName(report), Prop(report, "DiagramName")));
-        Assert.Equal("ReturnOrStop", InternalName(p.Next(report)));
+        // A flowchart with a Break stays inline in its loop; the tails of its last step's If lead on.
+        var pick = p.Next(p.Next(report), "Iteration");
+        Assert.Equal("$count > 5", Prop(pick, "Condition"));
+        Assert.Same(Log(p, "\"picked\""), p.Next(Log(p, "\"small\"")));
+        Assert.Equal("ReturnOrStop", InternalName(p.Next(pick, "Yes")));
         Assert.Equal("0", p.Variable("count"));
 
         Assert.Equal(["FC Report.process"], Files(c, "processes"));
@@ -128,7 +132,7 @@ public class ControlFlowTests
         Assert.DoesNotContain(c.Log, l => l.StartsWith("Removed invalid connection"));
         Assert.Equal(["lines"], nested.Variables.Select(v => (string)v.Attribute("Name")));  // not a property of Main
         Assert.Equal(["count"], p.Variables.Select(v => (string)v.Attribute("Name")));
-        Assert.Equal(2, Count(c, "Flowchart"));
+        Assert.Equal(3, Count(c, "Flowchart"));
     }
 
     [Fact]
@@ -250,7 +254,7 @@ public class ControlFlowTests
     public void ProcessNamesAreMadeUniqueAndNeverMain()
     {
         var c = Run("Flow_Names", 1);
-        string[] names = ["Step", "step_1", "Main_", "Savev2", "FC Part", "FC Part_1"];
+        string[] names = ["Step", "step_1", "step_1_1", "Main_", "Savev2", "FC Part", "FC Part_1"];
         var containers = Chain(c.Main).SkipLast(1).ToList();
         Assert.Equal(names, containers.Select(DisplayName));
         Assert.Equal(names.Select(n => $"\"{n}\""), containers.Select(b => Prop(b, "DiagramName")));

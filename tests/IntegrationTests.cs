@@ -28,7 +28,7 @@ public class IntegrationTests
             "SaveAttachment", "ReturnOrStop"], main.MainLine());
         Has(main.Block("SendMailMessage"), ("Login", "\"bot@x.com\""), ("Password", "$pwd"), ("Server", "\"smtp.x.com\""), ("Port", "587"),
             ("Timeout", "30000 / 1000"), ("UseSSL", "False"), ("MailFrom", "\"bot@x.com\""), ("NameFrom", "\"Bot\""), ("MailTo", "$to"),
-            ("Subject", "\"Hi\""), ("Body", "\"Text\""), ("MailToCC", "\"c@x.com\""), ("MailToBCC", "\"b@x.com\""),
+            ("Subject", "\"Hi \"\"Bot\"\"\""), ("Body", "\"Say \"\"ok\"\"\""), ("MailToCC", "\"c@x.com\""), ("MailToBCC", "\"b@x.com\""),
             ("Attachments", "\"C:\\a.txt\", \"C:\\b.txt\""), ("IsBodyHtml", "True"));
         Has(main.Block("SendOutlookMailMessage"), ("AccountName", "\"me@x.com\""), ("MailTo", "$to"), ("MailSubject", "\"Report\""),
             ("MailText", "\"Done\""), ("MailToCC", "\"c@x.com\""), ("MailToBCC", "\"b@x.com\""), ("Attachments", "$files"), ("IsBodyHtml", "False"));
@@ -102,7 +102,7 @@ public class IntegrationTests
             "ReturnOrStop"], main.MainLine());
         Has(main.Block("LaunchBrowser"), ("ProcessID", "$ProcessID1"), ("BrowserType", "Edge"), ("URL", "\"https://x.com\""), ("IsIncognito", "True"));
         Has(Named(main, "Back"), ("ProcessID", "$ProcessID1"));
-        Has(Named(main, "Run JS"), ("ProcessID", "$ProcessID1"), ("WaitTime", "5000 / 1000"), ("JavaScriptCode", "\"return document.title;\""),
+        Has(Named(main, "Run JS"), ("ProcessID", "$ProcessID1"), ("WaitTime", "5000 / 1000"), ("JavaScriptCode", "\"return \"\"Title: \"\" + document.title;\""),
             ("Result", "$title"));
         Has(main.Block("ConnectBrowser"), ("ProcessID", "$ProcessID1"), ("BrowserType", "IE"), ("TabName", "\"Shop\""));
         Has(Named(main, "Back 2"), ("ProcessID", "$ProcessID1"));
@@ -143,7 +143,8 @@ public class IntegrationTests
         {
             ["Outer"] = "$ProcessID1", ["Inner"] = "$ProcessID2", ["In inner"] = "$ProcessID2", ["Close outer"] = "$ProcessID1",
             ["Scope"] = "$ProcessID1", ["In scope"] = "$ProcessID2", ["Scoped hover"] = "$ProcessID1",
-            ["Browser 1"] = "$ProcessID1", ["Browser 2"] = "$ProcessID2", ["App in browser"] = "$ProcessID1", ["Back in 2"] = "$ProcessID2",
+            ["Browser 1"] = "$ProcessID1", ["Browser 2"] = "$ProcessID2", ["App in browser"] = "$ProcessID3", ["Back in 2"] = "$ProcessID2",
+            ["Browser in inner"] = "$ProcessID3",
             ["Attach 1"] = "$ProcessID1", ["Attach 2"] = "$ProcessID2", ["JS in attach 2"] = "$ProcessID2", ["Back in attach 1"] = "$ProcessID1",
         };
 
@@ -191,6 +192,7 @@ public class IntegrationTests
     [InlineData("v1", "UITextValue", "$txt")]
     [InlineData("v2", "UITextValue", "$txt")]
     [InlineData("v3", "UITextValue", "\"One\"")]
+    [InlineData("v4", "UITextValue", "$txt")]
     [InlineData("shot", "FileName", "")]
     public void UiActivityValueFormsConvert(string displayName, string property, string value)
     {

@@ -115,6 +115,9 @@ public class ProjectTests
         Assert.Equal("InputLeft", main.SinkConnector(containers[0], after));
         Assert.Equal(1, conversion.Statistics.ByStatus[("InputDialog", ConvertStatusEm.Unconverted)]);
         Assert.Equal(1, conversion.Statistics.ByStatus[("RetryScope", ConvertStatusEm.Unconverted)]);
+        // A container that ends the process leaves through Out into the stop's only input.
+        var atEnd = Conversion.Run("Proj_ToDoAtEnd").Main;
+        Assert.Equal("Input", atEnd.SinkConnector(atEnd.Blocks("CollapseContainer").First(), atEnd.Block("ReturnOrStop")));
     }
 
     [Fact]
@@ -221,7 +224,7 @@ public class ProjectTests
     {
         var conversion = Conversion.Run("Proj_InvokeFaults");
 
-        Assert.Contains("The expression [\"Hi \" + userName] contains unknow name(s): userName", conversion.Log);
+        Assert.Single(conversion.Log, "The expression [\"Hi \" + userName] contains unknow name(s): userName");
         Assert.Equal("\"Hi \" + userName", Process.Prop(conversion.Main.Block("Assign"), "Expression1"));
     }
 

@@ -31,11 +31,11 @@ internal abstract class BaseDatabaseRule<TRule> : Rule<TRule> where TRule : ICon
 
         if (sql is not null)
         {
-            // A referenced query drops leading @ characters; a literal query is quoted, e.g.
-            // SELECT 1 becomes "SELECT 1".
+            // A referenced query drops leading @ characters; a literal query is quoted, its own
+            // quotes doubled, e.g. SELECT 1 becomes "SELECT 1".
             item.Content.Properties["QueryString"].Value = isReference
                 ? sql.TrimStart('@')
-                : '"' + sql + '"';
+                : '"' + sql.Replace("\"", "\"\"") + '"';
         }
     }
     protected void _setExistingDbConnectionProperty(in DesignerItem item, in XBlock xBlock, in ConvertContext contex, in RuleConvertResult parentResult)

@@ -78,9 +78,8 @@ namespace UiPathCnv.Business.ConvertRules
             var (selector, isExpressiio) = getAttributeOrInArgumentOrNull("Selector", in xBlock, in contex, options.ParentResult);
             if (selector is not null && !isExpressiio)
             {
-                // The greedy match runs to the last quote after title=, so extra attributes after
-                // the title may end up in the tab name.
-                var regArgs = new Regex("title='(.*)'");
+                // The tab name runs to the quote that closes title=.
+                var regArgs = new Regex("title='([^']*)'");
                 var regArgsMatch = regArgs.Match(selector);
                 tabName = (regArgsMatch.Success && regArgsMatch.Groups.Count > 0)
                     ? regArgsMatch.Groups[1].Value

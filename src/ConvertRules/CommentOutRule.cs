@@ -25,7 +25,7 @@ internal class CommentOutRule : Rule<CommentOutRule>
 /// Continue only has meaning inside a loop, so the rule looks for an enclosing loop result before
 /// emitting a continue marker.
 /// </summary>
-internal class ContinueRule : Rule<MessageBoxRule>
+internal class ContinueRule : Rule<ContinueRule>
 {
     protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options)
     {

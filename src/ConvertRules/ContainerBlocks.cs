@@ -31,9 +31,8 @@ namespace UiPathCnv.Business.ConvertRules
             // only empty content.
             if (result is EmptyConvertResult)
                 return;
-            // The check runs before the key lookup, so once MaxCases keys exist, even adding to an
-            // existing case fails it.
-            Should.True(_casesDic.Count < MaxCases);
+            // Only a new case key counts against MaxCases; adding to an existing case is allowed.
+            Should.True(_casesDic.ContainsKey(caseKey) || _casesDic.Count < MaxCases);
             if (!_casesDic.ContainsKey(caseKey))
                 _casesDic[caseKey] = new List<RuleConvertResult>();
             // Nested results are stored flattened, and each child's Parent is this switch rather

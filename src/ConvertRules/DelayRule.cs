@@ -23,10 +23,12 @@ namespace UiPathCnv.Business.ConvertRules
             var dsg = new DesignerItem(contex.BlocksPalette, "Delay");
 
             s = xBlock.GetAttribute("Duration");
-            // With no Duration attribute, the in argument is used and units stay Milliseconds.
+            // With no Duration attribute, the in argument is used. It is an expression, so it is
+            // passed on as a TimeSpan.
             if (s == null)
             {
                 s = convertExpression(xBlock.GetInArgument("Delay.Duration", contex.LangValue).Item1, contex, options.ParentResult);
+                units = "TimeSpan";
             }
             else
             {

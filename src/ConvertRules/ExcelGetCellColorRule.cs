@@ -28,11 +28,9 @@ namespace UiPathCnv.Business.ConvertRules {
             var sheetName = xBlock.GetAttribute("SheetName");
             element.Content.Properties["Worksheet"].Value = $"\"{sheetName}\"";
 
-            var cell = xBlock.GetAttribute("Cell");
-            // Surrounding square brackets are stripped before quoting. For example, "[A1]" becomes
-            // A1 and is written as "A1".
-            cell = cell.UnwrapSqureBrakets().UnwrapedString;
-            element.Content.Properties["Cell"].Value = $"\"{cell}\"";
+            // An expression cell is converted and a literal cell is quoted.
+            var (cell, isCellExpression) = _getAttributeValue("Cell", xBlock, contex, options.ParentResult);
+            element.Content.Properties["Cell"].Value = isCellExpression ? cell : $"\"{cell}\"";
 
             // The output color variable is converted and assigned to BackColor without quotes,
             // since it is a reference.

@@ -39,8 +39,8 @@ internal class ExcelReadRangeRule : Rule<ExcelReadRangeRule>
             newXItem.Content.Properties["Result"].Value = isCs ? dataTableVar : $"\"{dataTableVar}\"";
         }
 
-        // HasHeaders is always written as False, so the first row is read as data.
-        newXItem.Content.Properties["HasHeaders"].Value = "False";
+        // AddHeaders is True unless the step says otherwise, so the first row holds the headers.
+        newXItem.Content.Properties["HasHeaders"].Value = xBlock.GetAttribute("AddHeaders") ?? "True";
         var result = new RuleConvertResult()
         {
             HeadItem = newXItem,

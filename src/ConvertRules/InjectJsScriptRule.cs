@@ -53,12 +53,12 @@ namespace UiPathCnv.Business.ConvertRules
             var (script, scriptIsExp) = getAttributeOrInArgumentOrNull("ScriptCode", xBlock,
                 contex, options.ParentResult);
 
-            // A null script leaves JavaScriptCode unchanged; a literal is quoted and an expression
-            // is kept as is.
+            // A null script leaves JavaScriptCode unchanged; a literal is quoted, its own quotes
+            // doubled, and an expression is kept as is.
             if (script != null)
             {
                 runJs.Content.Properties["JavaScriptCode"].Value =
-                    scriptIsExp ? script : $"\"{script}\"";
+                    scriptIsExp ? script : $"\"{script.Replace("\"", "\"\"")}\"";
 
             }
 

@@ -269,7 +269,8 @@ internal class InvokeWorkflowFileRule : Rule<InvokeWorkflowFileRule>
                 string? rhs = null;
                 if (theCallArg.Value != null)
                 {
-                    rhs = theCallArg.IsExpression ? convertExpression(theCallArg.Value, contex, workflowResult) : theCallArg.Value;
+                    // An expression value was already converted in the caller's scope.
+                    rhs = theCallArg.Value;
                     // A text literal is quoted, as RuleBase.convertValue quotes it.
                     if (!theCallArg.IsExpression && theCallArg.Type.Name == "Text")
                     {

@@ -27,9 +27,9 @@ namespace UiPathCnv.Business.ConvertRules
             var (text, text_LangType) = getAttributeOrInArgumentOrNull("Text", xBlock, contex, options.ParentResult);
             if (text != null)
             {
-                // A literal text is quoted as it stands. Embedded brackets such as
+                // A literal text is quoted, and its own quotes are doubled. Embedded brackets such as
                 // [Cookie[0].Name] stay inside the string and are not evaluated.
-                designerParent.Content.Properties["Message"].Value = text_LangType ? text : $"\"{text}\"";
+                designerParent.Content.Properties["Message"].Value = text_LangType ? text : $"\"{text.Replace("\"", "\"\"")}\"";
             }
 
             //caption
@@ -38,7 +38,7 @@ namespace UiPathCnv.Business.ConvertRules
             // at its default.
             if (!string.IsNullOrWhiteSpace(caption) && caption != "{x:Null}")
             {
-                designerParent.Content.Properties["Title"].Value = $"\"{caption}\"";
+                designerParent.Content.Properties["Title"].Value = $"\"{caption.Replace("\"", "\"\"")}\"";
             }
 
             //Buttons

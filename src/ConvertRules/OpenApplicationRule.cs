@@ -57,13 +57,13 @@ internal class OpenApplicationRule : Rule<OpenApplicationRule>
     {
         _checkIsRuleMatched(xBlock);
 
-        // The process number continues from the nearest enclosing LaunchApp, e.g. "$ProcessID2"
-        // gives "$ProcessID3", and a top-level launch gets "$ProcessID1". Only ancestors are
-        // searched, so siblings at one level get the same number.
+        // The process number continues from the nearest enclosing LaunchApp or LaunchBrowser, e.g.
+        // "$ProcessID2" gives "$ProcessID3", and a top-level launch gets "$ProcessID1". Only
+        // ancestors are searched, so siblings at one level get the same number.
         var num = 0;
         if(options.ParentResult != null)
         {
-            var prevLaunchApp = GetNearestLaunchAppOrNull(options.ParentResult);
+            var prevLaunchApp = (options.ParentResult.SearchParent(r => r is OpenApplicationConvertResult or OpenBrowserConvertResult) as SequenceConvertResult)?.Results.First().HeadItem;
             if(prevLaunchApp != null)
             {
                 var prevProcessId = prevLaunchApp.Content.Properties["ProcessID"].Value;

@@ -39,12 +39,12 @@ internal class OpenBrowserRule : Rule<OpenBrowserRule>
     {
         _checkIsRuleMatched(xBlock);
 
-        // Numbering follows only enclosing OpenBrowser results. It is separate from application
-        // numbering, though both use the "$ProcessID" prefix.
+        // Numbering follows the nearest enclosing OpenBrowser or OpenApplication result, as both
+        // use the "$ProcessID" prefix.
         var num = 0;
         if(options.ParentResult != null)
         {
-            var prevLaunchBrowser = GetNearestLaunchBrowserOrNull(options.ParentResult);
+            var prevLaunchBrowser = (options.ParentResult.SearchParent(r => r is OpenBrowserConvertResult or OpenApplicationConvertResult) as SequenceConvertResult)?.Results.First().HeadItem;
             if(prevLaunchBrowser != null)
             {
                 var prevProcessId = prevLaunchBrowser.Content.Properties["ProcessID"].Value;

@@ -41,7 +41,7 @@ namespace UiPathCnv.Business.ConvertRules
                 designerParent.Content.Properties["Path"].Value = filePath_LangType ? filePath : $"\"{filePath}\"";
                 // An expression path cannot be parsed for its extension, so the extension stays
                 // empty and KeepExtension=True then yields "".
-                filePathOldFileExtension = filePath_LangType ? string.Empty : System.IO.Path.GetExtension(filePathOldStoreInFileExtension);
+                filePathOldFileExtension = filePath_LangType ? string.Empty : System.IO.Path.GetExtension(filePathOldStoreInFileExtension ?? filePath);
             }
 
             // NewName

@@ -271,10 +271,8 @@ namespace UiPathCnv.Business.ConvertRules
                     {
                         return (null, false);
                     }
-                    (expression, var sqbrackets) = expression.UnwrapSqureBrakets();
-                    // When the value exists only as an attribute in this dotted form, the result
-                    // is still (null, false).
-                    return (null, false);
+                    // The value may exist only as an attribute named like the argument.
+                    (expression, isExpression) = expression.UnwrapSqureBrakets();
                 }
                 else
                 {
@@ -308,7 +306,7 @@ namespace UiPathCnv.Business.ConvertRules
                 if (expression is null)
                 {
                     var inArg = $"{xBlock.ActivityName}.{argumentName}";
-                    return getAttributeOrOutArgumentOrNull(inArg, in xBlock, in contex, in parentResult);
+                    return getAttributeOrOutArgumentOrNull(inArg, in xBlock, in contex, in parentResult, in isConvertExpression);
                 }
                 if (expression == "{x:Null}")
                 {
@@ -329,8 +327,7 @@ namespace UiPathCnv.Business.ConvertRules
                     {
                         return (null, false);
                     }
-                    (expression, sqbrackets) = expression.UnwrapSqureBrakets();
-                    return (null, false);
+                    (expression, isExpression) = expression.UnwrapSqureBrakets();
                 }
                 else
                 {

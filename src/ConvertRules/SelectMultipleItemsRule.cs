@@ -35,8 +35,8 @@ namespace UiPathCnv.Business.ConvertRules
                 }
                 else
                 {
-                    // "i1"
-                    multipleItemsList.Add($"\"{itemslist}\"");
+                    // "i1", or a variable holding the items
+                    multipleItemsList.Add(isVatiable ? itemslist : $"\"{itemslist}\"");
                 }
             }
             // Requires at least one item, so an activity with no MultipleItems value fails this

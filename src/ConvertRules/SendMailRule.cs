@@ -63,12 +63,12 @@ namespace UiPathCnv.Business.ConvertRules {
 
             var (subject, isSubjectExpression) = getAttributeOrInArgumentOrNull("Subject", xBlock, contex, options.ParentResult);
             if(subject != null) {
-                element.Content.Properties["Subject"].Value = isSubjectExpression ? subject : $"\"{subject}\"";
+                element.Content.Properties["Subject"].Value = isSubjectExpression ? subject : $"\"{subject.Replace("\"", "\"\"")}\"";
             }
 
             var (body, isBodyExpression) = getAttributeOrInArgumentOrNull("Body", xBlock, contex, options.ParentResult);
             if(body != null) {
-                element.Content.Properties["Body"].Value = isBodyExpression ? body : $"\"{body}\"";
+                element.Content.Properties["Body"].Value = isBodyExpression ? body : $"\"{body.Replace("\"", "\"\"")}\"";
             }
 
             var (mailToCc, isMailToCcExpression) = getAttributeOrInArgumentOrNull("Cc", xBlock, contex, options.ParentResult);

@@ -57,7 +57,7 @@ namespace UiPathCnv.Business.ConvertRules
     /// <summary>
     /// Show maps to the Normal state.
     /// </summary>
-    internal class ShowWindowRule : SetWindowStateRule<HideWindowRule>
+    internal class ShowWindowRule : SetWindowStateRule<ShowWindowRule>
     {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options)
         {

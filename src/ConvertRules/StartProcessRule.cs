@@ -7,7 +7,7 @@ namespace UiPathCnv.Business.ConvertRules
   /// <summary>
   /// Converts a process start into a "StartProcess" block, quoting values that are literals.
   /// </summary>
-  internal class StartProcessRule : Rule<InvokeCodeRule>
+  internal class StartProcessRule : Rule<StartProcessRule>
   {
     protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options)
     {

@@ -9,7 +9,7 @@ namespace UiPathCnv.Business.ConvertRules
     /// Converts an element-exists check into an ElementExists block. It returns a
     /// UiElementExistsResult rather than a plain RuleConvertResult.
     /// </summary>
-    internal class UiElementExistsRule : BaseUiActivityRule<ClickRule>
+    internal class UiElementExistsRule : BaseUiActivityRule<UiElementExistsRule>
     {
         protected override RuleConvertResult _convert(XBlock xBlock, ConvertContext contex, in OptionalContext options)
         {

@@ -120,8 +120,9 @@ public class Linker : Root.FriendToLinker, ILinker {
         foreach (var last in lastsOf(in fl).ToList()) {
           switch (last) {
             // A tail decision inside a flowchart links only its missing branch. The existing
-            // branch already points to a node in the same flowchart.
-            case IfConvertResult ifLast: {
+            // branch already points to a node in the same flowchart. An If that is a step's
+            // activity is linked like any other block.
+            case IfConvertResult ifLast when fl.Any(s => s is FlowDecisionResult d && ReferenceEquals(d.IfResult, ifLast)): {
               if (ifLast.Results.Count() == 0) {
                 connections.Add(ifLast.HeadItem.To(in next, "Yes", "Input"));
               }
@@ -439,7 +440,7 @@ public class Linker : Root.FriendToLinker, ILinker {
           if (item.Content.InternalName == "CollapseContainer") {
             bool hasOut = connections.FirstOrDefault(c => c.SourceID == item.ID && c.SourceConnectorName == "Out") is not null;
             if (!hasOut) {
-              connections.Add(item.To(stop, "Out", "InputLeft"));
+              connections.Add(item.To(stop, "Out", fixInConnector(in stop, "InputLeft")));
             }
           } else {
             if (item.CanHasNext && !connections.Any(c => c.SourceID == item.ID)) {

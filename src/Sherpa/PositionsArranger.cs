@@ -388,10 +388,9 @@ namespace UiPathCnv.Business.Sherpa
 
                     if (cluster != otherClustersItems.Last())
                     {
-                        // Each following cluster is moved down by the accumulated shift plus this
-                        // cluster's lowest Bottom and a gap, measured after this cluster has been
-                        // moved.
-                        topShift += (cluster.Max(i => i.Bottom) + VerticalGap);
+                        // The next cluster goes one gap below this cluster's lowest Bottom, which
+                        // already includes this cluster's shift.
+                        topShift = cluster.Max(i => i.Bottom) + VerticalGap;
                     }
                 }
             }
